@@ -1,0 +1,28 @@
+namespace DataLayerWpf.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.4.4")]
+    public sealed partial class Added_AEXNBW : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(Added_AEXNBW));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "202209041946387_Added_AEXNBW"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

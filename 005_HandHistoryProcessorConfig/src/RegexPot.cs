@@ -1,0 +1,52 @@
+#region Using Directives
+
+using CommonLibStandard;
+using PokerShowdown_BusinessLogic_Interface;
+
+using System.Text.RegularExpressions;
+
+#endregion
+
+namespace HandHistoryProcessorConfig
+{
+    /// <summary>
+    /// Reads a pot summary line into the game's pot, main pot and rake, and counts the players
+    /// still in the hand.
+    /// </summary>
+    public class RegexPot
+        : IConfig
+    {
+        #region Static Methods
+
+        private static void extractData(IModel model, Game currentGame, Match match, int pass, RegexConfig config)
+        {
+            GroupCollection groups = match.Groups;
+
+            float? rake = Utils.getGroupValue<float>(groups, config.amount_rake);
+
+            currentGame.AmtPot = Utils.getGroupValue<float>(groups, config.amount_total_pot);
+
+            currentGame.MainPot = Utils.getGroupValue<float>(groups, config.amount_main_pot);
+
+            // A zero main pot means no side pots, so the main pot is the whole pot.
+            if (currentGame.MainPot == 0)
+            {
+                currentGame.MainPot = currentGame.AmtPot;
+            }
+
+            currentGame.AmtRake = rake;
+
+            // This runs after the pot line is read, so the count reflects the players still in at
+            // the summary.
+            currentGame.NumberAtShowdown = model.CountPlayersInHand(currentGame);
+        }
+
+        #endregion
+
+        #region Properties
+
+        public RegexConfig[] RegexConfigs { get; set; }
+
+        #endregion
+    }
+}

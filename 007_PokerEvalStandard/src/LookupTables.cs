@@ -1,0 +1,6 @@
+namespace PokerEvalStandard
+{
+    public partial class LookupTables
+    {
+    }
+}

@@ -31,5 +31,14 @@ namespace CommonLibStandard
         /// List of SQL statements to execute for this migration
         /// </summary>
         public List<string> SQL { get; set; }
+
+        public void CopyFrom(IDbObject other)
+        {
+            if (other is DataMigration m)
+            {
+                Description = m.Description;
+                SQL = m.SQL;
+            }
+        }
     }
 }

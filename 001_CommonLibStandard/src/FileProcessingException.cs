@@ -9,7 +9,7 @@ namespace CommonLibStandard
         /// <summary>
         /// Carries the file and game id so callers can report where processing stopped.
         /// </summary>
-        public FileProcessingException(string msg, string file, long gameID) : base(msg)
+        public FileProcessingException(string msg, string file, long gameID = 0) : base(msg)
         {
             File = file;
             GameID = gameID;

@@ -10,6 +10,55 @@ namespace HandHistoryProcessorConfig
     {
         public RegexConfig[] RegexConfigs { get; set; }
 
+        public RegexBoard()
+        {
+            string card = @"(" + RegexConst.Card + ")";
+            RegexConfigs = new[]
+            {
+                // *** FLOP *** [2c 7d 9h]
+                new RegexConfig
+                {
+                    Regex = Utils.Patterns(@"^\*\*\* (FLOP) \*\*\* \[" + card + " " + card + " " + card + @"\]$"),
+                    gameRound = Utils.Text(1),
+                    card1 = Utils.Text(2),
+                    card2 = Utils.Text(3),
+                    card3 = Utils.Text(4),
+                    processor = extractData
+                },
+                // *** TURN *** [2c 7d 9h] [Jc]
+                new RegexConfig
+                {
+                    Regex = Utils.Patterns(@"^\*\*\* (TURN) \*\*\* \[" + card + " " + card + " " + card + @"\] \[" + card + @"\]$"),
+                    gameRound = Utils.Text(1),
+                    card1 = Utils.Text(2),
+                    card2 = Utils.Text(3),
+                    card3 = Utils.Text(4),
+                    card4 = Utils.Text(5),
+                    processor = extractData
+                },
+                // *** RIVER *** [2c 7d 9h Jc] [3s]
+                new RegexConfig
+                {
+                    Regex = Utils.Patterns(@"^\*\*\* (RIVER) \*\*\* \[" + card + " " + card + " " + card + " " + card + @"\] \[" + card + @"\]$"),
+                    gameRound = Utils.Text(1),
+                    card1 = Utils.Text(2),
+                    card2 = Utils.Text(3),
+                    card3 = Utils.Text(4),
+                    card4 = Utils.Text(5),
+                    card5 = Utils.Text(6),
+                    processor = extractData
+                },
+                // *** SHOW DOWN *** / *** SUMMARY ***
+                new RegexConfig
+                {
+                    Regex = Utils.Patterns(@"^\*\*\* (SHOW DOWN|SUMMARY) \*\*\*$"),
+                    gameRound = Utils.Text(1),
+                    processor = extractData
+                }
+            };
+        }
+
+
         /// <summary>
         /// Called once for each board or section header matched; pass tells it whether round-end
         /// bookkeeping should run.

@@ -10,6 +10,23 @@ namespace HandHistoryProcessorConfig
     {
         public RegexConfig[] RegexConfigs { get; set; }
 
+        public RegexDealtTo()
+        {
+            // Dealt to Alice [Ah As]
+            RegexConfigs = new[]
+            {
+                new RegexConfig
+                {
+                    Regex = Utils.Patterns(@"^Dealt to (.+?) \[(\S+) (\S+)\]$"),
+                    playerName = Utils.Text(1),
+                    card1 = Utils.Text(2),
+                    card2 = Utils.Text(3),
+                    processor = extractData
+                }
+            };
+        }
+
+
         /// <summary>
         /// Matches a dealt-to line and adds that player's hole cards to their PlayerGame.
         /// </summary>

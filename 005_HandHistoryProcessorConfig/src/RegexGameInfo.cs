@@ -16,6 +16,66 @@ namespace HandHistoryProcessorConfig
         private static ICommonLibLogger _logger { get; set; }
         public RegexConfig[] RegexConfigs { get; set; }
 
+        public RegexGameInfo(ICommonLibLogger logger)
+        {
+            _logger = logger;
+            RegexConfigs = new[]
+            {
+                // PokerStars Hand #1: Hold'em No Limit ($0.01/$0.02 USD) - 2025/08/12 14:30:00 ET
+                new RegexConfig
+                {
+                    Regex = Utils.Patterns(@"^(PokerStars) (?:Zoom )?Hand #(\d+): +Hold'em No Limit \(\$?([0-9.,]+)/\$?([0-9.,]+) (\w+)\) - (" + RegexConst.Date + ") (" + RegexConst.Time + ")"),
+                    SiteKey = new RegexGroupConfig<string> { GroupNumber = 1, ConversionFunc = NormalizeSite },
+                    gameID = Utils.LongNumber(2),
+                    amount_sb = Utils.Amount(3),
+                    amount_bb = Utils.Amount(4),
+                    buyInType = Utils.Text(5),
+                    date = Utils.Text(6),
+                    time = Utils.Text(7),
+                    processor = extractData
+                },
+                // PokerStars Hand #1: Tournament #2, $1.00+$0.10 USD Hold'em No Limit - Level I (10/20) - 2025/08/12 14:30:00 ET
+                new RegexConfig
+                {
+                    Regex = Utils.Patterns(@"^(PokerStars) Hand #(\d+): +Tournament #(\d+), \$?([0-9.,]+)\+\$?([0-9.,]+) (\w+) Hold'em No Limit - Level " + RegexConst.RomanNumerals + @" \(([0-9.,]+)/([0-9.,]+)\) - (" + RegexConst.Date + ") (" + RegexConst.Time + ")"),
+                    SiteKey = new RegexGroupConfig<string> { GroupNumber = 1, ConversionFunc = NormalizeSite },
+                    gameID = Utils.LongNumber(2),
+                    tourneyID = Utils.LongNumber(3),
+                    amount_buyin = Utils.Amount(4),
+                    amount_fee = Utils.Amount(5),
+                    buyInType = Utils.Text(6),
+                    amount_sb = Utils.Amount(7),
+                    amount_bb = Utils.Amount(8),
+                    date = Utils.Text(9),
+                    time = Utils.Text(10),
+                    processor = extractData
+                },
+                // Table 'Alpha' 6-max Seat #1 is the button
+                new RegexConfig
+                {
+                    Regex = Utils.Patterns(@"^Table '.+' (\d+)-max Seat #(\d+) is the button"),
+                    gameType = new RegexGroupConfig<string> { GroupNumber = 1, ConversionFunc = GameTypeFromTableSize },
+                    buttonSeat = Utils.Number(2),
+                    processor = extractData
+                }
+            };
+        }
+
+        /// <summary>
+        /// The eGameType name of a table of the given size.
+        /// </summary>
+        private static string GameTypeFromTableSize(string size)
+        {
+            switch (size)
+            {
+                case "2": return eGameType.HU.ToString();
+                case "6": return eGameType.SixMax.ToString();
+                case "9": return eGameType.FR9.ToString();
+                default: return eGameType.FR.ToString();
+            }
+        }
+
+
         /// <summary>
         /// Extracts data from match (use dictionaries to map configured groups to other variables as necessary)                
         /// </summary>

@@ -14,6 +14,60 @@ namespace HandHistoryProcessorConfig
     {
         public RegexConfig[] RegexConfigs { get; set; }
 
+        public RegexPlayerActions()
+        {
+            string allIn = "(?: and is all-in)?$";
+            RegexConfigs = new[]
+            {
+                // Alice: folds / Alice: checks
+                new RegexConfig
+                {
+                    Regex = Utils.Patterns(@"^(.+?): (folds|checks)(?: \[.*\])?$"),
+                    playerName = Utils.Text(1),
+                    action = Utils.Text(2),
+                    processor = extractData
+                },
+                // Alice: calls $0.02 / Alice: bets $0.50 and is all-in
+                new RegexConfig
+                {
+                    Regex = Utils.Patterns(@"^(.+?): (calls|bets) \$?([0-9.,]+)" + allIn),
+                    playerName = Utils.Text(1),
+                    action = Utils.Text(2),
+                    action_amt = Utils.Amount(3),
+                    processor = extractData
+                },
+                // Alice: raises $1.98 to $2 and is all-in
+                new RegexConfig
+                {
+                    Regex = Utils.Patterns(@"^(.+?): (raises) \$?([0-9.,]+) to \$?([0-9.,]+)" + allIn),
+                    playerName = Utils.Text(1),
+                    action = Utils.Text(2),
+                    action_amt = Utils.Amount(3),
+                    raise_to_amt = Utils.Amount(4),
+                    processor = extractData
+                },
+                // Alice: posts small blind $0.01
+                new RegexConfig
+                {
+                    Regex = Utils.Patterns(@"^(.+?): (posts small & big blinds|posts small blind|posts big blind|posts the ante) \$?([0-9.,]+)" + allIn),
+                    playerName = Utils.Text(1),
+                    action = Utils.Text(2),
+                    action_amt = Utils.Amount(3),
+                    processor = extractData
+                },
+                // Uncalled bet ($1.00) returned to Bob
+                new RegexConfig
+                {
+                    Regex = Utils.Patterns(@"^(Uncalled bet) \(\$?([0-9.,]+)\) returned to (.+)$"),
+                    action = Utils.Text(1),
+                    action_amt = Utils.Amount(2),
+                    playerName = Utils.Text(3),
+                    processor = extractData
+                }
+            };
+        }
+
+
         private static void extractData(IModel model, Game currentGame, Match match, int pass, RegexConfig config)
         {
             GroupCollection groups = match.Groups;

@@ -14,6 +14,22 @@ namespace HandHistoryProcessorConfig
     {
         public RegexConfig[] RegexConfigs { get; set; }
 
+        public RegexPlayerCollects()
+        {
+            RegexConfigs = new[]
+            {
+                // Alice collected $3.98 from pot / from main pot / from side pot-1
+                new RegexConfig
+                {
+                    Regex = Utils.Patterns(@"^(.+?) collected \$?([0-9.,]+) from (?:main |side )?pot(?:-\d+)?$"),
+                    playerName = Utils.Text(1),
+                    amount_collected = Utils.OptionalAmount(2),
+                    processor = extractData
+                }
+            };
+        }
+
+
         private static void extractData(IModel model, Game currentGame, Match match, int pass, RegexConfig config)
         {
             var groups = match.Groups;

@@ -170,6 +170,30 @@ namespace HandHistoryProcessorConfig
 
         public RegexConfig[] RegexConfigs { get; set; }
 
+        public RegexPlayerMucks()
+        {
+            RegexConfigs = new[]
+            {
+                // Bob: mucks hand
+                new RegexConfig
+                {
+                    Regex = Utils.Patterns(@"^(.+?): mucks hand$"),
+                    playerName = Utils.Text(1),
+                    processor = extractData
+                },
+                // Seat 2: Bob (big blind) mucked [Kh Kd]
+                new RegexConfig
+                {
+                    Regex = Utils.Patterns(@"^Seat \d+: (.+?) " + RegexConst.OptionalPositions + @"mucked \[(\S+) (\S+)\]"),
+                    playerName = Utils.Text(1),
+                    card1 = Utils.Text(2),
+                    card2 = Utils.Text(3),
+                    processor = extractData
+                }
+            };
+        }
+
+
         #endregion
     }
 }

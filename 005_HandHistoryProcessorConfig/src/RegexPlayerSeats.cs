@@ -53,6 +53,33 @@ namespace HandHistoryProcessorConfig
 
         public RegexConfig[] RegexConfigs { get; set; }
 
+        public RegexPlayerSeats()
+        {
+            // Seat 1: Alice ($2.00 in chips), optionally followed by "is sitting out"
+            string seat = @"^Seat (\d+): (.+?) \(\$?([0-9.,]+) in chips(?:, [^)]*)?\)";
+            RegexConfigs = new[]
+            {
+                new RegexConfig
+                {
+                    Regex = Utils.Patterns(seat + " is sitting out"),
+                    seat = Utils.Number(1),
+                    playerName = Utils.Text(2),
+                    chip_count = Utils.Amount(3),
+                    sittingOut = Utils.Fixed(true),
+                    processor = extractData
+                },
+                new RegexConfig
+                {
+                    Regex = Utils.Patterns(seat),
+                    seat = Utils.Number(1),
+                    playerName = Utils.Text(2),
+                    chip_count = Utils.Amount(3),
+                    processor = extractData
+                }
+            };
+        }
+
+
         #endregion
     }
 }

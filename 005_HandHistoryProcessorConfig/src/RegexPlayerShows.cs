@@ -164,6 +164,44 @@ namespace HandHistoryProcessorConfig
 
         public RegexConfig[] RegexConfigs { get; set; }
 
+        public RegexPlayerShows()
+        {
+            string showed = @"^Seat \d+: (.+?) " + RegexConst.OptionalPositions + @"showed \[(\S+) (\S+)\] and ";
+            RegexConfigs = new[]
+            {
+                // Alice: shows [Ah As] (a pair of Aces)
+                new RegexConfig
+                {
+                    Regex = Utils.Patterns(@"^(.+?): shows \[(\S+) (\S+)\]"),
+                    playerName = Utils.Text(1),
+                    card1 = Utils.Text(2),
+                    card2 = Utils.Text(3),
+                    processor = extractData
+                },
+                // Seat 1: Alice (small blind) showed [Ah As] and won ($3.98) with a pair of Aces
+                new RegexConfig
+                {
+                    Regex = Utils.Patterns(showed + @"(won) \(\$?([0-9.,]+)\)"),
+                    playerName = Utils.Text(1),
+                    card1 = Utils.Text(2),
+                    card2 = Utils.Text(3),
+                    winOrLose = Utils.Text(4),
+                    amount_won_or_lost = Utils.OptionalAmount(5),
+                    processor = extractData
+                },
+                // Seat 2: Bob (big blind) showed [Kh Kd] and lost with a pair of Kings
+                new RegexConfig
+                {
+                    Regex = Utils.Patterns(showed + "lost"),
+                    playerName = Utils.Text(1),
+                    card1 = Utils.Text(2),
+                    card2 = Utils.Text(3),
+                    processor = extractData
+                }
+            };
+        }
+
+
         #endregion
     }
 }

@@ -47,6 +47,31 @@ namespace HandHistoryProcessorConfig
 
         public RegexConfig[] RegexConfigs { get; set; }
 
+        public RegexPot()
+        {
+            RegexConfigs = new[]
+            {
+                // Total pot $6 Main pot $4. Side pot $2. | Rake $0
+                new RegexConfig
+                {
+                    Regex = Utils.Patterns(@"^Total pot \$?([0-9.,]+) Main pot \$?([0-9.,]+)\..*\| Rake \$?([0-9.,]+)"),
+                    amount_total_pot = Utils.Amount(1),
+                    amount_main_pot = Utils.Amount(2),
+                    amount_rake = Utils.Amount(3),
+                    processor = extractData
+                },
+                // Total pot $4 | Rake $0.02
+                new RegexConfig
+                {
+                    Regex = Utils.Patterns(@"^Total pot \$?([0-9.,]+) \| Rake \$?([0-9.,]+)"),
+                    amount_total_pot = Utils.Amount(1),
+                    amount_rake = Utils.Amount(2),
+                    processor = extractData
+                }
+            };
+        }
+
+
         #endregion
     }
 }

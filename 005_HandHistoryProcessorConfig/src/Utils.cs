@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using System.Text.RegularExpressions;
 using CommonLibStandard;
 
@@ -11,6 +13,47 @@ namespace HandHistoryProcessorConfig
     /// </summary>
     public class Utils
     {
+
+        public static Regex[] Patterns(params string[] patterns)
+        {
+            return patterns.Select(p => new Regex(p, RegexOptions.Compiled)).ToArray();
+        }
+
+        public static RegexGroupConfig<string> Text(int group)
+        {
+            return new RegexGroupConfig<string> { GroupNumber = group, ConversionFunc = s => s };
+        }
+
+        public static RegexGroupConfig<int> Number(int group)
+        {
+            return new RegexGroupConfig<int> { GroupNumber = group, ConversionFunc = int.Parse };
+        }
+
+        public static RegexGroupConfig<long> LongNumber(int group)
+        {
+            return new RegexGroupConfig<long> { GroupNumber = group, ConversionFunc = long.Parse };
+        }
+
+        /// <summary>
+        /// An amount such as "1,500" or "0.02" (the currency sign stays outside the group).
+        /// </summary>
+        public static RegexGroupConfig<float> Amount(int group)
+        {
+            return new RegexGroupConfig<float> { GroupNumber = group, ConversionFunc = s => float.Parse(s.Replace(",", string.Empty), CultureInfo.InvariantCulture) };
+        }
+
+        public static RegexGroupConfig<float?> OptionalAmount(int group)
+        {
+            return new RegexGroupConfig<float?> { GroupNumber = group, ConversionFunc = s => float.Parse(s.Replace(",", string.Empty), CultureInfo.InvariantCulture) };
+        }
+
+        /// <summary>
+        /// A value the pattern itself implies, with no group of its own.
+        /// </summary>
+        public static RegexGroupConfig<T> Fixed<T>(T value)
+        {
+            return new RegexGroupConfig<T> { ConversionFunc = s => value };
+        }
         /// <summary>
         /// Returns default(T) when there is no config. A config with no group number is still
         /// converted, from an empty string, which lets a site supply a fixed value.

@@ -25,7 +25,7 @@ namespace PokerShowdown_BusinessLogic
         {
             /* make and return a list of supported game types */
             List<string> temp = new List<string>();
-            using (IContext ctx = _serviceProvider.GetService<IContextFactory>().Create())
+            using (IShowdownRepository ctx = _serviceProvider.GetService<IContextFactory>().Create())
             {
                 // The list is built from the eGameType enum and does not read the context. The
                 // names come out in the enum's value order.

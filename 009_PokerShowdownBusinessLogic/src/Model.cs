@@ -366,7 +366,7 @@ namespace PokerShowdown_BusinessLogic
         }
 
 
-        public ProcessingResults CalculateCumulativeStatsBatch(IQueryable<PlayerGame> playerGameQuery, FilterAndOptions filters, IProcessingOptions pOptions, CumulativeStatsOptions csOptions, bool dataMigration)
+        public ProcessingResults CalculateCumulativeStatsBatch(IQueryable<PlayerGame> playerGameQuery, FilterAndOptions filters, IProcessingOptions pOptions, CumulativeStatsOptions csOptions, bool dataMigration = false)
         {
             ProcessingResults results = new ProcessingResults();
 

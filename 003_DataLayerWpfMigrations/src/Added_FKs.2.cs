@@ -1,4 +1,4 @@
-namespace DataLayerWpf.Migrations
+namespace DataLayerWpf.Migrations.Clocks
 {
     using System;
     using System.Data.Entity.Migrations;

@@ -1,4 +1,4 @@
-namespace DataLayerWpf.Migrations
+namespace DataLayerWpf.Migrations.Adjustments
 {
     using System.CodeDom.Compiler;
     using System.Data.Entity.Migrations;
@@ -6,7 +6,7 @@ namespace DataLayerWpf.Migrations
     using System.Resources;
     
     [GeneratedCode("EntityFramework.Migrations", "6.4.4")]
-    public sealed partial class Added_FKs : DbMigration, IMigrationMetadata
+    public sealed partial class Added_FKs : DbMigration
     {
         #region [ Migration Methods ]
 

@@ -6,6 +6,32 @@ namespace DataLayerWpf.Migrations
     
     public sealed partial class Added_FKs : DbMigration, IMigrationMetadata
     {
+        private readonly System.Resources.ResourceManager Resources = new System.Resources.ResourceManager(typeof(Added_FKs));
+
+        string IMigrationMetadata.Id
+        {
+            get { return "202203061435411_Added_FKs"; }
+        }
+
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+
+        /// <summary>
+        /// Moves from the showdowns table to games, playergames and playerrounds keyed by string
+        /// keys; its target model is not shipped, so this migration is compiled and not run.
+        /// </summary>
+        public override void Up()
+        {
+            throw new NotSupportedException("Added_FKs has no target model; the database is created from the current model.");
+        }
+
         public override void Down()
         {
             // Recreates the per-player showdown statistics table with no data. Every column is

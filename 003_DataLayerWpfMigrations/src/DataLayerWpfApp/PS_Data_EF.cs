@@ -630,6 +630,25 @@ namespace DataLayerWpfApp
         public virtual DbSet<OddsLookup> OddsLookups { get; set; }
 
         /// <summary>
+        /// Points DataDirectory at the given folder and creates the database there from the
+        /// current model when its file is missing. GlobalConfiguration.DatabaseExists tells whether
+        /// the file was there before.
+        /// </summary>
+        public static void CreateDatabaseIfMissing(string dataDirectory)
+        {
+            Directory.CreateDirectory(dataDirectory);
+            AppDomain.CurrentDomain.SetData("DataDirectory", dataDirectory);
+            using (var context = new PS_Data_EF())
+            {
+                GlobalConfiguration.DatabaseExists = File.Exists(context.DatabaseFullPath);
+                if (!GlobalConfiguration.DatabaseExists)
+                {
+                    context.Database.Create();
+                }
+            }
+        }
+
+        /// <summary>
         /// This is the folder the database file lives in, taken from the AppDomain DataDirectory
         /// setting.
         /// </summary>

@@ -173,7 +173,7 @@ namespace DataLayerWpfApp
         {
             get
             {
-                return _context.CumulativeStats.Include(x => x.Player.Site).Where(c => c.Type == FrequencyType.DAILY);
+                return _context.CumulativeStats.Include(x => x.Player.Site).Where(c => c.Type == CumulativeStatsType.Per_Day);
             }
         }
 
@@ -181,7 +181,7 @@ namespace DataLayerWpfApp
         {
             get
             {
-                return _context.CumulativeStats.Include(x => x.Player.Site).Where(c => c.Type == FrequencyType.MONTHLY);
+                return _context.CumulativeStats.Include(x => x.Player.Site).Where(c => c.Type == CumulativeStatsType.Per_Month);
             }
         }
 
@@ -189,7 +189,7 @@ namespace DataLayerWpfApp
         {
             get
             {
-                return _context.CumulativeStats.Include(x => x.Player.Site).Where(c => c.Type == FrequencyType.ALL_TIME);
+                return _context.CumulativeStats.Include(x => x.Player.Site).Where(c => c.Type == CumulativeStatsType.All_Time);
             }
         }
 
@@ -197,7 +197,7 @@ namespace DataLayerWpfApp
         {
             get
             {
-                return _context.CumulativeStats.Include(x => x.Player.Site).Where(c => c.Type == FrequencyType.ALL_TIME).AsNoTracking();
+                return _context.CumulativeStats.Include(x => x.Player.Site).Where(c => c.Type == CumulativeStatsType.All_Time).AsNoTracking();
             }
         }
 
@@ -205,7 +205,7 @@ namespace DataLayerWpfApp
         {
             get
             {
-                return _context.CumulativeStats.Include(x => x.Player.Site).Where(c => c.Type == FrequencyType.MULTI_TABLE_TOURNAMENT);
+                return _context.CumulativeStats.Include(x => x.Player.Site).Where(c => c.Type == CumulativeStatsType.DbStats);
             }
         }
 

@@ -59,5 +59,86 @@ namespace PokerShowdown.Tests
                 Assert.Equal(new[] { "alicePS", "bobPS" }, repo.PlayersNoTracking.Select(p => p.Key).OrderBy(k => k).ToArray());
             }
         }
+    
+        [Fact]
+        public void AddOrUpdateInsertsThenUpdates()
+        {
+            using (var repo = Repository())
+            {
+                repo.AddOrUpdate(new List<Site> { new Site("PS") });
+                repo.SaveChanges();
+            }
+            using (var repo = Repository())
+            {
+                repo.AddOrUpdate(new List<Site> { new Site("PS") { Name = "Stars" } });
+                repo.SaveChanges();
+            }
+            using (var repo = Repository())
+            {
+                Assert.Equal("Stars", repo.SitesNoTracking.Single().Name);
+            }
+        }
+
+        [Fact]
+        public void SqlCountNonQueryBulkLoadAndDeleteData()
+        {
+            using (var repo = Repository())
+            {
+                repo.Add(NewGame(1, "PS", new DateTime(2025, 8, 12), "alice", "bob"));
+                repo.SaveChanges();
+
+                Assert.Equal(2, repo.ExecuteScalarSQL("select count(*) from players", repo.ConnectionString).number_updates);
+                Assert.Equal(2, repo.ExecuteNonQuerySQL("update players set PlayerName = PlayerName", repo.ConnectionString).number_updates);
+
+                var odds = new List<OddsLookup> { new OddsLookup { Key = "Ah As Kh Kd", ex_wp_p1 = 81.7, ex_eq_p1 = 82, ex_wp_p2 = 17.8, ex_eq_p2 = 18 } };
+                Assert.Equal(1, repo.BulkLoad(odds, repo.ConnectionString).number_updates);
+                Assert.Equal(82, repo.OddsLookupsNoTracking.Single(o => o.Key == "Ah As Kh Kd").ex_eq_p1);
+
+                repo.DeleteData();
+                Assert.Equal(0, repo.GamesNoTracking.Count());
+                Assert.Equal(0, repo.PlayersNoTracking.Count());
+            }
+        }
+
+        [Fact]
+        public void ShowdownDisplayFilters()
+        {
+            using (var repo = Repository())
+            {
+                var first = NewGame(1, "PS", new DateTime(2025, 8, 12, 10, 0, 0), "alice", "bob");
+                var second = NewGame(2, "PS", new DateTime(2025, 9, 1, 10, 0, 0), "alice", "carol");
+                second.PlayerGames[1].Exclude = 1;
+                foreach (var game in new[] { first, second })
+                {
+                    game.Site = first.Site;
+                    game.Level = first.Level;
+                    game.BuyIn = first.BuyIn;
+                    foreach (var pg in game.PlayerGames) pg.Player.Site = first.Site;
+                }
+                second.PlayerGames[0].Player = first.PlayerGames[0].Player;
+                repo.Add(first);
+                repo.Add(second);
+                repo.SaveChanges();
+            }
+            using (var repo = Repository())
+            {
+                var all = new FilterAndOptions();
+                Assert.Equal(3, repo.GetShowdownDisplayQuery(all).Count());
+                Assert.Equal(3, repo.GetShowdownDisplayCount(all));
+                Assert.Equal(4, repo.GetShowdownDisplayQuery(new FilterAndOptions { ShowExcluded = true }).Count());
+                Assert.Equal(4, repo.GetShowdownDisplayQuery(new FilterAndOptions { ShowAllGames = true }).Count());
+                Assert.Equal(0, repo.GetShowdownDisplayCount(new FilterAndOptions { SelectedSiteKey = "FTP" }));
+
+                var alice = new FilterAndOptions { SelectedPlayerKeys = new List<string> { "alicePS" } };
+                Assert.Equal(2, repo.GetShowdownDisplayCount(alice));
+                alice.SelectedMode = "Per_Month";
+                alice.Timestamp = new DateTime(2025, 9, 1);
+                Assert.Equal("PS2", repo.GetShowdownDisplayQuery(alice).Single().GameKey);
+                Assert.Equal(1, repo.GetShowdownDisplayCount(alice));
+
+                var page = new PagingInfo { CurrentPage = 2, ItemsPerPage = 2 };
+                Assert.Single(repo.GetShowdownDisplayQuery(new FilterAndOptions(), page).ToList());
+            }
+        }
     }
 }

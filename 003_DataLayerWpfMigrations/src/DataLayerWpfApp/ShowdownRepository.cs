@@ -1159,16 +1159,15 @@ namespace DataLayerWpfApp
                 }
             }
 
-            if (pagingInfo != null && pagingInfo.CurrentPage >= 1 && pagingInfo.ItemsPerPage > 0)
-            {
-                // Skip and Take run before OrderByDescending, so each page is cut from an order
-                // the query does not guarantee; the sort only rearranges rows within the page. For
-                // page 3 with 20 per page, rows 41-60 are skipped and taken in that way.
-                dbpq = dbpq.Skip((pagingInfo.CurrentPage - 1) * pagingInfo.ItemsPerPage).Take(pagingInfo.ItemsPerPage);
-            }
-
             // order by to help multi table tourney
             dbpq = dbpq.OrderByDescending(s => s.Game.TimestampDt);
+
+            if (pagingInfo != null && pagingInfo.CurrentPage >= 1 && pagingInfo.ItemsPerPage > 0)
+            {
+                // Pages are cut from the newest-first order: page 3 with 20 per page holds rows
+                // 41-60.
+                dbpq = dbpq.Skip((pagingInfo.CurrentPage - 1) * pagingInfo.ItemsPerPage).Take(pagingInfo.ItemsPerPage);
+            }
 
             return dbpq;
         }

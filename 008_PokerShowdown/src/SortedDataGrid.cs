@@ -37,7 +37,7 @@ namespace PokerShowdown
             {
                 var sortDescription = new System.ComponentModel.SortDescription
                 {
-                    Direction = s.SortOrder,
+                    Direction = (ListSortDirection)s.SortOrder,
                     PropertyName = s.SortPropertyName
                 };
                 view.SortDescriptions.Add(sortDescription);
@@ -60,7 +60,7 @@ namespace PokerShowdown
             SortDescriptions = collectionView.SortDescriptions.Select(
                 x => new CommonLibStandard.SortDescription()
                 {
-                    SortOrder = x.Direction,
+                    SortOrder = (eListSortDirection)x.Direction,
                     SortPropertyName = x.PropertyName
                 }).ToList();
         }

@@ -52,7 +52,7 @@ namespace PokerShowdown
 
             // The file name is fixed, so each download overwrites the previous one.
             var path = Path.Combine(Path.GetTempPath(), DEPLOYMENT_MANIFEST_FILENAME);
-            File.WriteAllText(path, content); //save to temp file so that we can serialize to disk - this minimizes errors. 
+            System.IO.File.WriteAllText(path, content); //save to temp file so that we can serialize to disk - this minimizes errors. 
             DeploymentManifest deploymentManifest;
             //Retrieve data from manifest
             var serializer = new XmlSerializer(typeof(DeploymentManifest));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Threading.Tasks;
 using System.Windows;
 
 namespace PokerShowdown
@@ -16,6 +17,27 @@ namespace PokerShowdown
             InitializeComponent();
             _vm = (ViewModel)DataContext;
             _vm.StartServices();
+        }
+
+        /// <summary>
+        /// Offers to update when the download site has a newer version; a site that cannot be
+        /// reached is logged and the program carries on.
+        /// </summary>
+        private async void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            var updater = new Updater();
+            try
+            {
+                if (await Task.Run(() => updater.UpdateAvailable()) &&
+                    MessageBox.Show(this, "A newer version of PokerShowdown is available. Update now?", "Update", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                {
+                    updater.StartUpdate();
+                }
+            }
+            catch (Exception ex)
+            {
+                log4net.LogManager.GetLogger(typeof(PokerShowdownWindow)).Error("Update check failed: " + ex.Message);
+            }
         }
 
         /// <summary>

@@ -16,6 +16,11 @@ namespace PokerShowdown
         private static HttpClient _client { get; set; } = new HttpClient();
 
         private const string S3_BASE_URL = @"http://downloads.example";
+
+        /// <summary>
+        /// The download site: the UpdateBaseAddress setting of App.config, else the address above.
+        /// </summary>
+        public static string BaseAddress { get; set; } = System.Configuration.ConfigurationManager.AppSettings["UpdateBaseAddress"] ?? S3_BASE_URL;
         private const string S3_DIRECTORY = @"latest";
         private const string DEPLOYMENT_MANIFEST_FILENAME = @"PokerShowdown.application";
         private const string APPLICATION_MANIFEST_FILENAME = @"PokerShowdown.exe.manifest";
@@ -45,7 +50,7 @@ namespace PokerShowdown
             // The client is static and shared, so the base address is set only on the first call.
             if (_client.BaseAddress == null)
             {
-                _client.BaseAddress = new Uri(S3_BASE_URL);
+                _client.BaseAddress = new Uri(BaseAddress);
             }
             var request = _client.GetStringAsync(S3_URL_PATH);
             var content = request.Result;
@@ -65,9 +70,14 @@ namespace PokerShowdown
             return deploymentManifest;
         }
 
+        /// <summary>
+        /// Starts the Updater program, which lives in the Updater folder beside PokerShowdown.exe
+        /// and ends this program before it installs the new files.
+        /// </summary>
         public void StartUpdate()
         {
-
+            string installFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            System.Diagnostics.Process.Start(Path.Combine(installFolder, "Updater", "PokerShowdownUpdater.exe"));
         }
     }
 }

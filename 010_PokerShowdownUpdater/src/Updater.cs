@@ -21,6 +21,11 @@ namespace PokerShowdownUpdater
 		private List<string> Exceptions { get; set; } = new List<string>();
 
 		private const string S3_BASE_URL = "http://updates.example";
+
+		/// <summary>
+		/// The download site: the UpdateBaseAddress setting of App.config, else the address above.
+		/// </summary>
+		public static string BaseAddress { get; set; } = System.Configuration.ConfigurationManager.AppSettings["UpdateBaseAddress"] ?? S3_BASE_URL;
 		private const string S3_DIRECTORY = "latest";
 		private const string DEPLOYMENT_MANIFEST_FILENAME = "PokerShowdown.application";
 		private const string APPLICATION_MANIFEST_FILENAME = "PokerShowdown.exe.manifest";
@@ -48,7 +53,9 @@ namespace PokerShowdownUpdater
 		public async Task<ApplicationManifest> DownloadApplicationManifestAsync()
 		{
 			ApplicationManifest manifest = null;
-			_client.BaseAddress = new Uri(S3_BASE_URL);
+			// The client is static and shared: its base address can be set before the first request only.
+			if (_client.BaseAddress == null)
+				_client.BaseAddress = new Uri(BaseAddress);
 			try
 			{
 				string xmlString = await _client.GetStringAsync(S3_URL_PATH);
@@ -80,7 +87,7 @@ namespace PokerShowdownUpdater
 				{
 					if (dependency.DependentAssembly != null && !string.IsNullOrEmpty(dependency.DependentAssembly.Codebase))
 					{
-						var url = S3_BASE_URL + $"/{S3_DIRECTORY}/" + dependency.DependentAssembly.Codebase;
+						var url = BaseAddress + $"/{S3_DIRECTORY}/" + dependency.DependentAssembly.Codebase;
 						Uri uri = new Uri(url);
 						try
 						{
@@ -106,7 +113,7 @@ namespace PokerShowdownUpdater
 				{
 					if (!string.IsNullOrEmpty(file.Name))
 					{
-						var url = S3_BASE_URL + $"/{S3_DIRECTORY}/" + file.Name;
+						var url = BaseAddress + $"/{S3_DIRECTORY}/" + file.Name;
 						Uri uri = new Uri(url);
 						try
 						{

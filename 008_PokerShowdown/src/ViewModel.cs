@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO;
@@ -6,8 +8,10 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using CommonLibStandard;
+using DataLayerInterface;
 using Microsoft.Extensions.DependencyInjection;
 using PokerShowdown_BusinessLogic_Interface;
+using PokerShowdown_Uploader;
 using wyDay.TurboActivate;
 
 namespace PokerShowdown
@@ -38,6 +42,13 @@ namespace PokerShowdown
         public bool UploadNotificationGiven { get; set; }
 
         public IServiceProvider Services { get; private set; }
+
+        /// <summary>
+        /// What the filters select; SelectedCSRow, when set, is the stats row whose showdowns the
+        /// grid shows.
+        /// </summary>
+        public FilterAndOptions Filters { get; } = new FilterAndOptions();
+        public PagingInfo Paging { get; } = new PagingInfo { CurrentPage = 1, ItemsPerPage = 100 };
 
         private void OnPropertyChanged([CallerMemberName] string name = null)
         {
@@ -84,10 +95,12 @@ namespace PokerShowdown
         public void StartServices()
         {
             Services = CreateServices(DataDirectory, new CommonLibLogger());
+            Services.GetRequiredService<IUploader>().AddTimer();
         }
 
         /// <summary>
-        /// Processes each enabled watch folder in turn and returns the summed results.
+        /// Processes each enabled watch folder in turn, queues its files for upload when the upload
+        /// option is on and moves them when the folder says so; returns the summed results.
         /// </summary>
         public async Task<ProcessingResults> ProcessWatchFoldersAsync(Action<int> progress, Action<string> status)
         {
@@ -103,8 +116,35 @@ namespace PokerShowdown
                     StatusCallback = status
                 };
                 results += await model.ProcessDirectoryAsync(folder.GetDirectory(), new FilterAndOptions(), options, new CumulativeStatsOptions());
+                if (UploadOption)
+                    QueueUpload(Services.GetRequiredService<IUploader>(), folder.Path, CreateUploadOptions());
+                results += await model.MoveFilesAsync(folder.Path, options);
             }
             return results;
+        }
+
+        /// <summary>
+        /// One page of the grid: the showdowns of the selected stats row (its player and period),
+        /// else the cumulative stats of the selected mode. Paging.TotalItems is set from the count.
+        /// </summary>
+        public IList LoadPage()
+        {
+            var model = Services.GetRequiredService<IModel>();
+            // Clone copies the player keys, which GetCumulativeStats may clear, so Filters keeps them.
+            var filters = (FilterAndOptions)Filters.Clone();
+            using (IShowdownRepository repo = Services.GetRequiredService<IContextFactory>().Create())
+            {
+                if (filters.SelectedCSRow != null)
+                {
+                    filters.SelectedPlayerKeys = new List<string> { filters.SelectedCSRow.PlayerKey };
+                    filters.Timestamp = filters.SelectedCSRow.TimestampDt;
+                    Paging.TotalItems = repo.GetShowdownDisplayCount(filters);
+                    return repo.GetShowdownDisplayQuery(filters, Paging).ToList();
+                }
+                var csOptions = new CumulativeStatsOptions { CumulativeStatsPeriod = filters.SelectedMode, exclude_more_flop_players_than_showdown = filters.exclude_more_flop_players_than_showdown };
+                Paging.TotalItems = model.GetCumulativeStatsCount(repo, filters, csOptions);
+                return model.GetCumulativeStats(repo, filters, csOptions, Paging);
+            }
         }
     }
 }

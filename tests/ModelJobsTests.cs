@@ -109,11 +109,23 @@ namespace PokerShowdown.Tests
         }
 
         [Fact]
-        public void HandHistoryOfAShowdownIsTheStoredText()
+        public void AStatsRowLeadsToItsShowdownsAndTheirHandHistory()
         {
+            // As the main window does: the showdowns of alice's August day, then the hand of the
+            // one in September.
+            var (rows, _) = Stats("Per_Day", new FilterAndOptions());
             Game game;
             using (var repo = _data.Repository())
-                game = repo.GetShowdownDisplayQuery(new FilterAndOptions { SelectedPlayerKeys = { "frankPS" } }).Single().Game;
+            {
+                var august = rows.Single(r => r.PlayerKey == "alicePS" && r.TimestampStr == "08-12-2025");
+                var filters = new FilterAndOptions { SelectedMode = "Per_Day", SelectedPlayerKeys = { august.PlayerKey }, Timestamp = august.TimestampDt };
+                Assert.Equal("PS254000000001", repo.GetShowdownDisplayQuery(filters).Single().GameKey);
+                Assert.Equal(1, repo.GetShowdownDisplayCount(filters));
+
+                var september = rows.Single(r => r.PlayerKey == "frankPS");
+                filters = new FilterAndOptions { SelectedMode = "Per_Day", SelectedPlayerKeys = { september.PlayerKey }, Timestamp = september.TimestampDt };
+                game = repo.GetShowdownDisplayQuery(filters).Single().Game;
+            }
 
             string text = _data.Model.GetHandHistory(game).Hh;
 

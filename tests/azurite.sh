@@ -21,5 +21,10 @@ start)
   for _ in $(seq 50); do (echo >/dev/tcp/127.0.0.1/10000) 2>/dev/null && exit 0; sleep 0.2; done
   cat "$dir/azurite.log"; exit 1 ;;
 stop)
-  [ -f "$dir/pid" ] && kill "$(cat "$dir/pid")" 2>/dev/null || true ;;
+  # Azurite closes its service on SIGTERM but may keep running after that: it is killed then.
+  [ -f "$dir/pid" ] || exit 0
+  pid="$(cat "$dir/pid")"
+  kill "$pid" 2>/dev/null || exit 0
+  for _ in $(seq 25); do kill -0 "$pid" 2>/dev/null || exit 0; sleep 0.2; done
+  kill -9 "$pid" 2>/dev/null || true ;;
 esac

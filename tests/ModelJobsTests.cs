@@ -25,10 +25,7 @@ namespace PokerShowdown.Tests
         internal ProcessedDatabase(params string[] dataFolders)
         {
             string folder = Path.Combine(Db.Directory, "watch");
-            Directory.CreateDirectory(folder);
-            foreach (string data in dataFolders)
-                foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "data", data)))
-                    File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+            TestDatabase.CopyTestData(folder, dataFolders);
             Assert.Empty(Model.ProcessDirectoryAsync(folder, new FilterAndOptions(), new ProcessingOptions(), new CumulativeStatsOptions()).Result.Exceptions);
         }
 

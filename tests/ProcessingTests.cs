@@ -19,9 +19,7 @@ namespace PokerShowdown.Tests
         public ProcessingTests()
         {
             _folder = Path.Combine(_db.Directory, "watch");
-            Directory.CreateDirectory(_folder);
-            foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "data", "hands")))
-                File.Copy(file, Path.Combine(_folder, Path.GetFileName(file)));
+            TestDatabase.CopyTestData(_folder, "hands");
         }
 
         public void Dispose() => _db.Dispose();

@@ -22,6 +22,17 @@ namespace PokerShowdown.Tests
             Services = ViewModel.CreateServices(Directory, new CommonLibLogger());
         }
 
+        /// <summary>
+        /// Copies the files of the named folders under the test data into folder, creating it.
+        /// </summary>
+        public static void CopyTestData(string folder, params string[] dataFolders)
+        {
+            System.IO.Directory.CreateDirectory(folder);
+            foreach (string data in dataFolders)
+                foreach (string file in System.IO.Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "data", data)))
+                    File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+        }
+
         public void Dispose()
         {
             Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();

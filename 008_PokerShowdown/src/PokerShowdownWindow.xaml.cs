@@ -53,7 +53,7 @@ namespace PokerShowdown
         private async void OnLoaded(object sender, RoutedEventArgs e)
         {
             Player player = await _vm.Services.GetRequiredService<IModel>().GetPlayerWithMostShowdownsAsync(true);
-            FillFilters(_vm.Filters.SelectedMode, player?.Key);
+            FillFilters(player?.Key);
 
             var updater = new Updater();
             try
@@ -70,12 +70,14 @@ namespace PokerShowdown
             }
         }
 
+        private string SelectedPlayerKey => ((Player)filtersAndOptions.cbPlayerNameFilter.SelectedItem)?.Key;
+
         private static List<string> WithBlank(IEnumerable<string> items) => new[] { string.Empty }.Concat(items).ToList();
 
         /// <summary>
         /// Fills the lists from the database, keeping the selections, then shows the grid.
         /// </summary>
-        private void FillFilters(string mode, string playerKey)
+        private void FillFilters(string playerKey)
         {
             var f = filtersAndOptions;
             var filters = _vm.Filters;
@@ -84,7 +86,7 @@ namespace PokerShowdown
             using (IShowdownRepository repo = _vm.Services.GetRequiredService<IContextFactory>().Create())
             {
                 f.cbViewMode.ItemsSource = filters.CumulativeStatsPeriods;
-                f.cbViewMode.SelectedItem = mode;
+                f.cbViewMode.SelectedItem = filters.SelectedMode;
                 f.cbPokerRoomFilter.ItemsSource = WithBlank(model.GetPokerRooms(repo));
                 f.cbPokerRoomFilter.SelectedItem = filters.SelectedSiteKey;
                 var players = model.GetPlayerList(repo, filters);
@@ -111,7 +113,7 @@ namespace PokerShowdown
             var filters = _vm.Filters;
             filters.SelectedMode = (string)f.cbViewMode.SelectedItem ?? filters.SelectedMode;
             filters.SelectedSiteKey = (string)f.cbPokerRoomFilter.SelectedItem ?? string.Empty;
-            string playerKey = ((Player)f.cbPlayerNameFilter.SelectedItem)?.Key;
+            string playerKey = SelectedPlayerKey;
             filters.SelectedPlayerKeys = string.IsNullOrEmpty(playerKey) ? new List<string>() : new List<string> { playerKey };
             filters.SelectedGameType = (string)f.cbGameTypeFilter.SelectedItem ?? string.Empty;
             filters.SelectedBuyInKey = (string)f.cbBuyInAmount.SelectedItem ?? string.Empty;
@@ -121,7 +123,7 @@ namespace PokerShowdown
             filters.SelectedCSRow = null;
             // The player list follows the poker room.
             if (sender == f.cbPokerRoomFilter)
-                FillFilters(filters.SelectedMode, playerKey);
+                FillFilters(playerKey);
             else
                 ShowPage(1);
         }
@@ -217,7 +219,7 @@ namespace PokerShowdown
             if (MessageBox.Show(this, "Delete all games, players and stats from the database?", "Delete Data", MessageBoxButton.YesNo) != MessageBoxResult.Yes)
                 return;
             _vm.Services.GetRequiredService<IModel>().DeletePSDatabaseData();
-            FillFilters(_vm.Filters.SelectedMode, null);
+            FillFilters(null);
         }
 
         /// <summary>
@@ -230,7 +232,7 @@ namespace PokerShowdown
             try
             {
                 await _vm.ProcessWatchFoldersAsync(null, null);
-                FillFilters(_vm.Filters.SelectedMode, ((Player)filtersAndOptions.cbPlayerNameFilter.SelectedItem)?.Key);
+                FillFilters(SelectedPlayerKey);
             }
             catch (Exception ex)
             {
@@ -259,7 +261,7 @@ namespace PokerShowdown
                     status => Dispatcher.Invoke(() => progressWindow.textBox1.Text = status));
                 progressWindow.progressBar1.Value = 100;
                 progressWindow.textBox1.Text = results.ToString(true);
-                FillFilters(_vm.Filters.SelectedMode, ((Player)filtersAndOptions.cbPlayerNameFilter.SelectedItem)?.Key);
+                FillFilters(SelectedPlayerKey);
             }
             catch (Exception ex)
             {

@@ -39,7 +39,7 @@ namespace PokerShowdown
             GlobalConfiguration.ServiceProvider = services.BuildServiceProvider();
             return GlobalConfiguration.ServiceProvider;
         }
-    
+
         /// <summary>
         /// Upload options from the UploadContainerUrl and UploadAccessToken entries of appSettings;
         /// the token is taken to hold for TempTokenTimeoutSeconds.

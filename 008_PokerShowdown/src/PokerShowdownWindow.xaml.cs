@@ -207,6 +207,8 @@ namespace PokerShowdown
             }
         }
 
+        private void OnOptionsClick(object sender, RoutedEventArgs e) => new OptionsControl { Owner = this }.ShowDialog();
+
         private void OnProcessClick(object sender, RoutedEventArgs e) =>
             RunJob("Processing", (progress, status) => _vm.ProcessWatchFoldersAsync(progress, status));
 

@@ -12,6 +12,9 @@ using System.Deployment;
 using System.Deployment.Application;
 using System.Windows.Forms;
 
+// log4net reads its section from App.config when App first asks for a logger.
+[assembly: log4net.Config.XmlConfigurator]
+
 namespace PokerShowdown
 {
     /// <summary>
@@ -32,6 +35,7 @@ namespace PokerShowdown
         /// </summary>
         private void OnStartup(object sender, StartupEventArgs e)
         {
+            AppDomain.CurrentDomain.UnhandledException += MyHandler;
             try
             {
 

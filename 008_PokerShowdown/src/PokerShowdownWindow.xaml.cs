@@ -18,6 +18,7 @@ namespace PokerShowdown
     /// </summary>
     public partial class PokerShowdownWindow : Window
     {
+        private static readonly log4net.ILog _logger = log4net.LogManager.GetLogger(typeof(PokerShowdownWindow));
         private readonly ViewModel _vm;
         private readonly DispatcherTimer _autoscanTimer = new DispatcherTimer { Interval = TimeSpan.FromMinutes(1) };
         private bool _busy;
@@ -66,7 +67,7 @@ namespace PokerShowdown
             }
             catch (Exception ex)
             {
-                log4net.LogManager.GetLogger(typeof(PokerShowdownWindow)).Error("Update check failed: " + ex.Message);
+                _logger.Error("Update check failed: " + ex.Message);
             }
         }
 
@@ -137,7 +138,7 @@ namespace PokerShowdown
             }
             catch (Exception ex)
             {
-                log4net.LogManager.GetLogger(typeof(PokerShowdownWindow)).Error("Loading the grid failed: " + ex.Message);
+                _logger.Error("Loading the grid failed: " + ex.Message);
                 MessageBox.Show(this, ex.Message, "PokerShowdown");
             }
             backButton.IsEnabled = _vm.Filters.SelectedCSRow != null;
@@ -238,7 +239,7 @@ namespace PokerShowdown
             }
             catch (Exception ex)
             {
-                log4net.LogManager.GetLogger(typeof(PokerShowdownWindow)).Error("Autoscan failed: " + ex.Message);
+                _logger.Error("Autoscan failed: " + ex.Message);
             }
             _busy = false;
         }

@@ -35,6 +35,20 @@ namespace PokerShowdown.Tests
             Assert.Equal(2, a.number_files_processed);
             Assert.Same(replacement, a.HandHistories["k"]);
             Assert.Single(a.Exceptions);
+
+            // The rate and the shown time take the hours too: 750 games in 1 h 2 min 30 s.
+            var run = new ProcessingResults { number_processable_games = 750, processing_time = new TimeSpan(1, 2, 30) };
+            Assert.Contains("Processing Time: 1 hours, 2 minutes, 30 seconds, for 750 processable games (0.2 games/sec)", run.ToString());
+        }
+
+        [Fact]
+        public void ATimestampThatDoesNotParseTakesTheEarliestSqlDate()
+        {
+            var game = new Game { SiteKey = "PS", GameId = 7, TimestampStr = "not a date" };
+            game.PostProcess();
+            Assert.Equal(new DateTime(1753, 1, 1), game.TimestampDt);
+            Assert.Equal(new DateTime(1753, 1, 1), game.Day);
+            Assert.Equal("PS7", game.Key);
         }
 
         [Fact]
@@ -62,6 +76,10 @@ namespace PokerShowdown.Tests
             Assert.Equal(new[] { "As Ks 2h 2d", "Ks As 2h 2d", "As Ks 2d 2h", "Ks As 2d 2h" }, hands.GetPermuations());
             Assert.True(hands == hands.ReverseHands());
             Assert.Equal(hands.GetHashCode(), hands.ReverseHands().GetHashCode());
+            // Duplicates count as once, in the hash as in Equals.
+            var repeated = new StartingHands(new[] { new Hand(52, 48), new Hand(52, 48), new Hand(1, 2) });
+            Assert.True(hands == repeated);
+            Assert.Equal(hands.GetHashCode(), repeated.GetHashCode());
             Assert.False(hands == new StartingHands(new[] { new Hand(52, 48), new Hand(1, 3) }));
         }
 

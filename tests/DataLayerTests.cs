@@ -127,6 +127,8 @@ namespace PokerShowdown.Tests
                 Assert.Equal(3, repo.GetShowdownDisplayCount(all));
                 Assert.Equal(4, repo.GetShowdownDisplayQuery(new FilterAndOptions { ShowExcluded = true }).Count());
                 Assert.Equal(4, repo.GetShowdownDisplayQuery(new FilterAndOptions { ShowAllGames = true }).Count());
+                Assert.Equal(4, repo.GetShowdownDisplayCount(new FilterAndOptions { ShowAllGames = true }));
+                Assert.Equal(new[] { "carol", "bob", "alice" }, repo.GetPlayerNames(false).ToArray());
                 Assert.Equal(0, repo.GetShowdownDisplayCount(new FilterAndOptions { SelectedSiteKey = "FTP" }));
 
                 var alice = new FilterAndOptions { SelectedPlayerKeys = new List<string> { "alicePS" } };

@@ -67,6 +67,11 @@ namespace PokerShowdown.Tests
 
             var (page, _) = Stats(mode, new FilterAndOptions(), new PagingInfo { CurrentPage = 2, ItemsPerPage = 3 });
             Assert.Equal(rows.Skip(3).Take(3).Select(Row), page.Select(Row));
+
+            // The caller's own player selection survives a recalculation.
+            var frank = new FilterAndOptions { SelectedGameType = "HU", SelectedPlayerKeys = { "frankPS" } };
+            Assert.Equal("frankPS " + september + " 1", Row(Stats(mode, frank).rows.Single()));
+            Assert.Equal(new[] { "frankPS" }, frank.SelectedPlayerKeys);
         }
 
         [Fact]
@@ -129,6 +134,37 @@ namespace PokerShowdown.Tests
             Assert.StartsWith("PokerStars Hand #254000000010:", text);
             Assert.Contains("frank: shows [Ac Kd] (high card Ace)", text);
             Assert.DoesNotContain("#254000000001", text);
+        }
+
+        [Fact]
+        public void TheTotalsRowWeighsEachPlayersAveragesByItsCounts()
+        {
+            using (var repo = _data.Repository())
+            {
+                var players = repo.CumulativeStatsNoTracking.Where(cs => cs.Type == CumulativeStatsType.All_Time).ToList();
+                var totals = ((PokerShowdown_BusinessLogic.Model)_data.Model).CalculateDbStats(new ProcessingOptions()).CumulativeStats.Single();
+                int ns = players.Sum(cs => cs.NS);
+                Assert.Equal(players.Sum(cs => cs.ANBW * cs.NS) / ns, totals.ANBW, 3);
+                Assert.Equal(players.Sum(cs => cs.AEXNBW * cs.NS) / ns, totals.AEXNBW, 3);
+                Assert.Equal(players.Sum(cs => cs.ASHS * cs.NG) / players.Sum(cs => cs.NG), totals.ASHS, 3);
+                Assert.Equal(players.Sum(cs => cs.NAS * cs.NS) / ns, totals.NAS);
+            }
+
+            // Without options the batch takes the defaults.
+            var calculator = _data.Db.Services.GetRequiredService<StatsCalculator.IStatsCalculator>();
+            var batch = calculator.CalculateCumulativeStatsLinqToSqlBatch(new FilterAndOptions { SelectedPlayerKeys = { "frankPS" } });
+            Assert.Empty(batch.Exceptions);
+            Assert.NotEmpty(batch.CumulativeStats);
+        }
+
+        [Fact]
+        public void MadeHandsCountEveryPairAndBothTrips()
+        {
+            var model = (PokerShowdown_BusinessLogic.Model)_data.Model;
+            var threePairs = new List<string> { "Ah", "Kd", "Ac", "Ks", "Qh", "Qd", "2c" };
+            Assert.True(model.isTwoPair(threePairs.GetRange(0, 2), threePairs.GetRange(2, 5)));
+            var twoTrips = new List<string> { "Ah", "Kd", "Ac", "Ks", "Ad", "Kh", "2c" };
+            Assert.True(model.isFullHouse(twoTrips.GetRange(0, 2), twoTrips.GetRange(2, 5)));
         }
 
         [Fact]

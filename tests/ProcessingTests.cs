@@ -74,6 +74,35 @@ namespace PokerShowdown.Tests
         }
 
         [Fact]
+        public async Task AFailingHandIsRecordedAndTheNextHandOfItsFileIsStoredWithBracesInThePath()
+        {
+            string folder = Path.Combine(_db.Directory, "watch {1}");
+            TestDatabase.CopyTestData(folder, "broken");
+            var model = _db.Services.GetRequiredService<IModel>();
+            ProcessingResults results = await model.ProcessDirectoryAsync(folder, new FilterAndOptions(), new ProcessingOptions(), new CumulativeStatsOptions());
+            Assert.IsType<FileProcessingException>(Assert.Single(results.Exceptions));
+            using (var repo = Repository())
+                Assert.Equal(254000000031, repo.GamesNoTracking.Single().GameId);
+        }
+
+        [Fact]
+        public async Task EachAllInLevelOpensItsOwnSidePot()
+        {
+            // gina is all-in for $0.20 and hank for $0.50, ivan and jill put in $1 each: the pots
+            // are $0.80, $0.90 and $1, and hank can win the first two only.
+            string folder = Path.Combine(_db.Directory, "fourway");
+            TestDatabase.CopyTestData(folder, "fourway");
+            var model = _db.Services.GetRequiredService<IModel>();
+            Assert.Empty((await model.ProcessDirectoryAsync(folder, new FilterAndOptions(), new ProcessingOptions(), new CumulativeStatsOptions())).Exceptions);
+            using (var repo = Repository())
+            {
+                var rounds = repo.PlayerRoundsNoTracking.Where(r => r.Round == 0).ToList();
+                Assert.Equal(1.7f, rounds.Single(r => r.PlayerGameKey.StartsWith("hank")).AvailablePot, 3);
+                Assert.Equal(2.7f, rounds.Single(r => r.PlayerGameKey.StartsWith("ivan")).AvailablePot, 3);
+            }
+        }
+
+        [Fact]
         public async Task ProcessingTheSameFolderTwiceUpdatesRatherThanDuplicates()
         {
             await Process();

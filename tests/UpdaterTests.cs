@@ -81,15 +81,22 @@ namespace PokerShowdown.Tests
             }
         }
 
+        /// <summary>The manifest's hash element of a file with this text.</summary>
+        private static string Hash(string text) =>
+            "<hash><DigestValue xmlns=\"http://www.w3.org/2000/09/xmldsig#\">" +
+            Convert.ToBase64String(System.Security.Cryptography.SHA256.HashData(Encoding.UTF8.GetBytes(text))) + "</DigestValue></hash>";
+
         [Fact]
         public async Task DownloadWritesEveryListedFileAndRefusesNamesOutsideTheInstallFolder()
         {
             _site.Files["latest/PokerShowdown.exe.manifest"] =
-                $"<assembly xmlns=\"{Asm}\"><dependency xmlns=\"{Asm2}\"><dependentAssembly codebase=\"Lib.dll\" /></dependency>" +
-                $"<file xmlns=\"{Asm2}\" name=\"data/readme.txt\" /><file xmlns=\"{Asm2}\" name=\"../outside.txt\" /></assembly>";
-            _site.Files["latest/Lib.dll"] = "library";
+                $"<assembly xmlns=\"{Asm}\"><dependency xmlns=\"{Asm2}\"><dependentAssembly codebase=\"de/Lib.resources.dll\">{Hash("library")}</dependentAssembly></dependency>" +
+                $"<file xmlns=\"{Asm2}\" name=\"data/readme.txt\">{Hash("readme")}</file><file xmlns=\"{Asm2}\" name=\"../outside.txt\">{Hash("outside")}</file>" +
+                $"<file xmlns=\"{Asm2}\" name=\"changed.txt\">{Hash("as published")}</file></assembly>";
+            _site.Files["latest/de/Lib.resources.dll"] = "library";
             _site.Files["latest/data/readme.txt"] = "readme";
             _site.Files["latest/../outside.txt"] = "outside";
+            _site.Files["latest/changed.txt"] = "replaced on the way";
 
             var updater = new PokerShowdownUpdater.Updater();
             ApplicationManifest manifest = await updater.DownloadApplicationManifestAsync();
@@ -99,10 +106,13 @@ namespace PokerShowdown.Tests
             var messages = new List<string>();
             await updater.DownloadApplicationFilesAsync(manifest, install, progress.Add, messages.Add);
 
-            Assert.Equal("library", File.ReadAllText(Path.Combine(install, "Lib.dll")));
+            Assert.Equal("library", File.ReadAllText(Path.Combine(install, "de", "Lib.resources.dll")));
             Assert.Equal("readme", File.ReadAllText(Path.Combine(install, "data", "readme.txt")));
             Assert.False(File.Exists(Path.Combine(install, "..", "outside.txt")));
             Assert.Contains(messages, m => m.Contains("outside the install folder"));
+            // A file that does not match its hash in the manifest is not written.
+            Assert.False(File.Exists(Path.Combine(install, "changed.txt")));
+            Assert.Contains(messages, m => m.Contains("does not match its hash"));
             Assert.Equal(100, progress[progress.Count - 1]);
             Directory.Delete(Path.GetDirectoryName(install), true);
         }
@@ -112,6 +122,11 @@ namespace PokerShowdown.Tests
         {
             _site.Files.Remove("latest/PokerShowdown.exe.manifest");
             var messages = new List<string>();
+            Assert.False(await new PokerShowdownUpdater.Updater().PerformUpdate(null, messages.Add));
+
+            // A listed file the site does not have leaves the update unsuccessful too.
+            _site.Files["latest/PokerShowdown.exe.manifest"] =
+                $"<assembly xmlns=\"{Asm}\"><file xmlns=\"{Asm2}\" name=\"missing.txt\">{Hash("missing")}</file></assembly>";
             Assert.False(await new PokerShowdownUpdater.Updater().PerformUpdate(null, messages.Add));
         }
     }

@@ -80,15 +80,33 @@ namespace PokerShowdown.Tests
             Assert.False(Directory.Exists(_folder));
         }
 
-        [Fact]
-        public async Task AMissingContainerRecordsEachFileAndDoesNotThrow()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task AMissingContainerRecordsEachFileAndKeepsTheFolder(bool parallel)
         {
-            UploadResults results = await _uploader.UploadDirectoryAsync(_folder, Options("missing" + Guid.NewGuid().ToString("N")));
+            var options = Options("missing" + Guid.NewGuid().ToString("N"));
+            options.UseParallelUploads = parallel;
+            options.DeleteDirectory = true;
+            UploadResults results = await _uploader.UploadDirectoryAsync(_folder, options);
 
             Assert.Equal(3, results.exceptions.Count);
             Assert.All(results.exceptions, e => Assert.IsType<FileProcessingException>(e));
             Assert.Equal(0, results.number_files_uploaded);
             Assert.True(Directory.Exists(_folder));
+        }
+
+        [Fact]
+        public async Task AFileThatCannotBeOpenedIsRecordedAndTheOthersAreUploaded()
+        {
+            var container = Container();
+            UploadResults results;
+            using (File.Open(Directory.GetFiles(_folder)[0], FileMode.Open, FileAccess.Read, FileShare.None))
+                results = await _uploader.UploadDirectoryAsync(_folder, Options(container.Name));
+
+            Assert.IsType<FileProcessingException>(Assert.Single(results.exceptions));
+            Assert.Equal(2, results.number_files_uploaded);
+            Assert.Equal(2, container.GetBlobs().Count());
         }
 
         [Fact]

@@ -131,8 +131,8 @@ namespace CommonLibStandard
             // hash on the key...
             string hashedString = Key;
 
-            byte[] btHash = MD5.Create().
-                ComputeHash(Encoding.UTF8.GetBytes(hashedString));
+            using var md5 = MD5.Create();
+            byte[] btHash = md5.ComputeHash(Encoding.UTF8.GetBytes(hashedString));
 
             return BitConverter.ToInt32(btHash, 0);
         }

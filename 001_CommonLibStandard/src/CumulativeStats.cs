@@ -364,8 +364,8 @@ namespace CommonLibStandard
                 hashedString = Player.PlayerName + Player.Site?.ToString() + TimestampStr;
             }
 
-            byte[] btHash = MD5.Create().
-                ComputeHash(Encoding.UTF8.GetBytes(hashedString));
+            using var md5 = MD5.Create();
+            byte[] btHash = md5.ComputeHash(Encoding.UTF8.GetBytes(hashedString));
 
             return BitConverter.ToInt32(btHash, 0);
         }

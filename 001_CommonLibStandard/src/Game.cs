@@ -154,6 +154,7 @@ namespace CommonLibStandard
             }
             else
             {
+                dt = SqlDateTime.MinValue.Value;
                 TimestampDt = dt;
                 Month = new DateTime(dt.Year, dt.Month, 1);
                 Day = new DateTime(dt.Year, dt.Month, dt.Day);
@@ -321,7 +322,7 @@ namespace CommonLibStandard
             if(string.IsNullOrEmpty(obj))
                 obj = this.Site?.ToString() + this.GameId.ToString();
 
-            var md5 = MD5.Create();
+            using var md5 = MD5.Create();
 
             return BitConverter.ToInt32(md5.ComputeHash(Encoding.UTF8.GetBytes(obj)), 0);
         }

@@ -16,9 +16,13 @@ namespace CommonLibStandard
         public override int GetHashCode(HandHistory hh)
         {
             string s = hh.Key;
-            // Hashes the key with MD5 and uses its first four bytes; a new MD5 instance is created
-            // per call.
-            return BitConverter.ToInt32(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(s)), 0);
+            // A null key gives 0, as HandHistory.GetHashCode; else the first four bytes of the
+            // key's MD5 hash.
+            if (s == null)
+                return 0;
+
+            using var md5 = MD5.Create();
+            return BitConverter.ToInt32(md5.ComputeHash(Encoding.UTF8.GetBytes(s)), 0);
         }
     }
 }

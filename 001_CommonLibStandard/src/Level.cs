@@ -136,7 +136,7 @@ namespace CommonLibStandard
             if (obj == null)
                 return 0;
 
-            var md5 = MD5.Create();
+            using var md5 = MD5.Create();
 
             return BitConverter.ToInt32(md5.ComputeHash(Encoding.UTF8.GetBytes(obj)), 0);
         }

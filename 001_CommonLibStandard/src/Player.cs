@@ -1,5 +1,5 @@
-using log4net.Util.TypeConverters;
 using System;
+using System.ComponentModel;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -7,7 +7,7 @@ namespace CommonLibStandard
 {
     /// <summary>
     /// The converter is used when a Player is built from or turned into another type through
-    /// log4net type conversion.
+    /// component-model type conversion.
     /// </summary>
     [TypeConverter(typeof(PlayerConverter))]
     public class Player : IDbObject, IEquatable<Player>, IComparable<Player>
@@ -132,7 +132,7 @@ namespace CommonLibStandard
             if (obj == null)
                 return 0;
 
-            var md5 = MD5.Create();
+            using var md5 = MD5.Create();
 
             return BitConverter.ToInt32(md5.ComputeHash(Encoding.UTF8.GetBytes(obj)), 0);
         }

@@ -17,7 +17,11 @@ namespace CommonLibStandard
         {
             string s = p.Key;
             // Same MD5-based hash as HandHistoryComparer, taken from the key.
-            return BitConverter.ToInt32(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(s)), 0);
+            if (s == null)
+                return 0;
+
+            using var md5 = MD5.Create();
+            return BitConverter.ToInt32(md5.ComputeHash(Encoding.UTF8.GetBytes(s)), 0);
         }
     }
 }

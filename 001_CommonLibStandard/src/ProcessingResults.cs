@@ -105,8 +105,7 @@ namespace CommonLibStandard
                 Players[player.Key] = player.Value;
             }
 
-            // FilesProcessed is not merged here, so files recorded in rhs are absent from this
-            // summary.
+            FilesProcessed.AddRange(rhs.FilesProcessed);
             CumulativeStats.AddRange(rhs.CumulativeStats);
         }
 
@@ -128,15 +127,12 @@ namespace CommonLibStandard
 
             if (processing_time != TimeSpan.Zero)
             {
-                // Only minutes and seconds count, so hours are dropped: 1 h 2 min 30 s gives 150
-                // s. Integer division runs before the float cast, so 250 games in 150 s gives 1,
-                // not 1.67. A nonzero time under one second divides an int by zero and throws.
-                games_per_second = (float) (number_processable_games / (processing_time.Minutes * 60f + processing_time.Seconds));
+                // The whole time counts, hours and fractions of a second included.
+                games_per_second = (float) (number_processable_games / processing_time.TotalSeconds);
             }
 
-            // Hours are omitted from the displayed time as well.
             result.Append(
-                $"Processing Time: {processing_time.Minutes} minutes, {processing_time.Seconds} seconds, for {number_processable_games} processable games ({games_per_second} games/sec){Environment.NewLine}");
+                $"Processing Time: {(int) processing_time.TotalHours} hours, {processing_time.Minutes} minutes, {processing_time.Seconds} seconds, for {number_processable_games} processable games ({games_per_second} games/sec){Environment.NewLine}");
             result.Append($"Number Files Processed: {number_files_processed}{Environment.NewLine}");
             result.Append($"Number Files Moved: {number_files_moved}{Environment.NewLine}");
             result.Append($"Number Files Uploaded: {number_files_uploaded}{Environment.NewLine}");
@@ -159,9 +155,7 @@ namespace CommonLibStandard
 
             if (Exceptions.Count > 0)
             {
-                // AppendFormat with no arguments adds no newline, so the first exception message
-                // follows on the same line.
-                result.AppendFormat("*If there were exceptions, and hand histories are being uploaded, check back soon issues may be fixed");
+                result.AppendLine("*If there were exceptions, and hand histories are being uploaded, check back soon issues may be fixed");
             }
             
             if (includeExceptionDetails)

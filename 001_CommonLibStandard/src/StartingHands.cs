@@ -68,8 +68,8 @@ namespace CommonLibStandard
 
         public override int GetHashCode()
         {
-            // A sum does not depend on order, so reordered lists hash alike.
-            return Hands.Sum(x => x.GetHashCode());
+            // A sum over the distinct hands depends on neither order nor duplicates, as Equals.
+            return Hands.Distinct().Sum(x => x.GetHashCode());
         }
 
         public override bool Equals(object obj)

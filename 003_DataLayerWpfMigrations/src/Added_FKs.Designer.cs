@@ -56,7 +56,7 @@ namespace DataLayerWpf.Migrations.Adjustments
                         Description = c.String(nullable: false, maxLength: 100),
                         Remarks = c.String(maxLength: 4000),
                         BusinessID = c.String(maxLength: 25),
-                        AdjustmentID = c.String(maxLength: 8),
+                        AdjustmentID = c.String(maxLength: 10),
                         CurrentVersion = c.String(maxLength: 25),
                         SeedVersion = c.Long(nullable: false),
                         DeletedOnSiteID = c.String(maxLength: 10),

@@ -134,15 +134,18 @@ namespace DataLayerWpf.Migrations
                     })
                 .PrimaryKey(t => t.description);
             
-            // These non-nullable columns are added to tables that may already hold rows, so every
-            // existing row gets the same value in them. The unique indexes created below on these
-            // columns fail if that leaves two rows with equal key values.
+            // These non-nullable columns are added to tables that may already hold rows. Each row
+            // is then filled from its game or player, so the unique indexes created below on these
+            // columns hold.
             AddColumn("dbo.handhistories", "game_id", c => c.Long(nullable: false));
             AddColumn("dbo.handhistories", "site", c => c.String(nullable: false, maxLength: 8));
             AddColumn("dbo.players", "Site", c => c.String(nullable: false, maxLength: 4000));
             AddColumn("dbo.cumulative_stats", "site", c => c.String(nullable: false, maxLength: 8));
             AddColumn("dbo.cumulative_stats", "PlayerNameDisplay", c => c.String(nullable: false, maxLength: 128));
             AddColumn("dbo.cumulative_stats", "player_name", c => c.String(nullable: false, maxLength: 25));
+            Sql("update handhistories set site = (select g.SiteKey from games g where g.HandHistoryKey = handhistories.[Key]), game_id = (select g.GameId from games g where g.HandHistoryKey = handhistories.[Key])");
+            Sql("update players set Site = SiteKey");
+            Sql("update cumulative_stats set site = (select p.SiteKey from players p where p.[Key] = cumulative_stats.PlayerKey), player_name = (select p.PlayerName from players p where p.[Key] = cumulative_stats.PlayerKey)");
             // All foreign keys from the new tables and from players.SiteKey go first. They point
             // at the primary keys of sites, levels and buyin, which are dropped further down, and
             // at columns and tables that are removed later.
@@ -201,12 +204,9 @@ namespace DataLayerWpf.Migrations
             // showdowns is created without a primary key. This unique index is what keeps a
             // player, site and game from appearing twice.
             CreateIndex("dbo.showdowns", new[] { "player_name", "site", "game_id" }, unique: true, name: "UX_Constraint");
-            // A unique pair of site and game_id on handhistories. The column added above starts
-            // with the same value on every row, so building this index fails when more than one
-            // hand history exists.
+            // A unique pair of site and game_id on handhistories, filled above from each game.
             CreateIndex("dbo.handhistories", new[] { "site", "game_id" }, unique: true, name: "hh_fk");
-            // The players uniqueness is restored on PlayerName plus the re-added Site column. The
-            // same duplicate-value rule applies as for hh_fk.
+            // The players uniqueness is restored on PlayerName plus the re-added Site column.
             CreateIndex("dbo.players", new[] { "PlayerName", "Site" }, unique: true, name: "UX_Constraint2");
             CreateIndex("dbo.cumulative_stats", "PlayerKey");
             // This index has the same name as the one on showdowns. SQL Server scopes index names

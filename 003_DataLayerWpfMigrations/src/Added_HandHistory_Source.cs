@@ -13,9 +13,8 @@ namespace DataLayerWpf.Migrations
             AddColumn("dbo.handhistories", "Source", c => c.String(maxLength: 128));
             // Nullable at first so existing rows can be filled before the column becomes required.
             AddColumn("dbo.handhistories", "GameKey", c => c.String(nullable: true, maxLength: 128));
-            // Copies each history's own Key, so the foreign key below needs a games row with that
-            // same Key.
-            Sql("update handhistories set GameKey = [Key]");
+            // Copies the Key of the game that links to each history through the old column.
+            Sql("update handhistories set GameKey = (select g.[Key] from games g where g.HandHistoryKey = handhistories.[Key])");
             AlterColumn("dbo.handhistories", "GameKey", c => c.String(nullable: false, maxLength: 128));
             CreateIndex("dbo.handhistories", "GameKey");
             AddForeignKey("dbo.handhistories", "GameKey", "dbo.games", "Key");
@@ -25,6 +24,8 @@ namespace DataLayerWpf.Migrations
         public override void Down()
         {
             AddColumn("dbo.games", "HandHistoryKey", c => c.String(nullable: false, maxLength: 128));
+            // Each game links back to its history before GameKey is dropped.
+            Sql("update games set HandHistoryKey = (select min(hh.[Key]) from handhistories hh where hh.GameKey = games.[Key])");
             DropForeignKey("dbo.handhistories", "GameKey", "dbo.games");
             DropIndex("dbo.handhistories", new[] { "GameKey" });
             DropColumn("dbo.handhistories", "GameKey");

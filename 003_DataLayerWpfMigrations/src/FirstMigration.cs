@@ -28,6 +28,18 @@ namespace DataLayerWpf.Migrations
 					.PrimaryKey(t => t.Key);
 				
 				CreateTable(
+						"dbo.players",
+						c => new
+						{
+							Key = c.String(nullable: false, maxLength: 128),
+							PlayerName = c.String(maxLength: 4000),
+							Site = c.String(maxLength: 4000),
+							site_id = c.String(maxLength: 128),
+						})
+					.PrimaryKey(t => t.Key)
+					.Index(t => new { t.PlayerName, t.Site }, name: "UX_Constraint2", unique: true);
+				
+				CreateTable(
 					"dbo.cumulative_stats",
 					c => new
 						{
@@ -71,25 +83,13 @@ namespace DataLayerWpf.Migrations
 							cFold = c.Single(),
 							cCheck = c.Single(nullable: false),
 							created_date = c.DateTime(nullable: false),
-							PlayerKey = c.Int(nullable: false),
+							PlayerKey = c.String(nullable: false, maxLength: 128),
 							collecteddate = c.DateTime(),
 						})
 					.PrimaryKey(t => t.Key)
 					.ForeignKey("dbo.players", t => t.PlayerKey)
 					.Index(t => new { t.player_name, t.site, t.timestamp_str }, name: "UX_Constraint", unique: true)
 					.Index(t => t.PlayerKey);
-				
-				CreateTable(
-						"dbo.players",
-						c => new
-						{
-							Key = c.String(nullable: false, maxLength: 128),
-							PlayerName = c.String(maxLength: 4000),
-							Site = c.String(maxLength: 4000),
-							site_id = c.String(maxLength: 128),
-						})
-					.PrimaryKey(t => t.Key)
-					.Index(t => new { t.PlayerName, t.Site }, name: "UX_Constraint2", unique: true);
 				
 				CreateTable(
 					"dbo.datamigrations",
@@ -172,7 +172,7 @@ namespace DataLayerWpf.Migrations
 							timestamp_str = c.String(maxLength:25),
 							additional_street = c.Single(nullable: false),
 							skip_fold_win = c.Short(),
-							PlayerKey = c.Int(),
+							PlayerKey = c.String(maxLength: 128),
 							saw_flop = c.Short(),
 							hand_seq_no2 = c.String(maxLength:64),
 							created_date = c.DateTime(),

@@ -16,13 +16,13 @@ namespace DataLayerWpf.Migrations
             AlterColumn("dbo.games", "TimestampDt", c => c.DateTime(nullable: true));
             AlterColumn("dbo.games", "Month", c => c.DateTime(nullable: true));
             AlterColumn("dbo.games", "Day", c => c.DateTime(nullable: true));
+            // A null TimestampDt takes the earliest SQL datetime, the fallback Game.PostProcess uses.
+            Sql("update games set TimestampDt = '1753-01-01' where TimestampDt is null");
             // This truncates to the first of the month, e.g. 2023-07-16 18:28 becomes 2023-07-01
             // 00:00.
             Sql("update games set Month = DATEADD(month, DATEDIFF(month, 0, TimestampDt), 0)");
             // This strips the time of day, e.g. 2023-07-16 18:28 becomes 2023-07-16 00:00.
             Sql("update games set Day = DATEADD(dd, 0, DATEDIFF(dd, 0, TimestampDt))");
-            // A row with a null TimestampDt leaves Month and Day null, so these required alters
-            // would fail.
             AlterColumn("dbo.games", "TimestampDt", c => c.DateTime(nullable: false));
             AlterColumn("dbo.games", "Month", c => c.DateTime(nullable: false));
             AlterColumn("dbo.games", "Day", c => c.DateTime(nullable: false));

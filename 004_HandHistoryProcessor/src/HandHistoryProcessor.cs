@@ -358,9 +358,9 @@ namespace HandHistoryProcessor
                 }
                 catch (Exception err)
                 {
-                    // The format string is built on a format result; index {7} is the file hash
-                    // and {5}/{6} are extra line breaks after the stack trace.
-                    string msg = string.Format(string.Format("Exception: {0}{1}File: {2} (MD5: {7}){1}Game: {3}{1}Stack trace: {4}{5}{6}", err.Message, Environment.NewLine, fileName, currentGame?.GameId, err.StackTrace, Environment.NewLine, Environment.NewLine, fileHash));
+                    // Index {7} is the file hash and {5}/{6} are extra line breaks after the stack
+                    // trace.
+                    string msg = string.Format("Exception: {0}{1}File: {2} (MD5: {7}){1}Game: {3}{1}Stack trace: {4}{5}{6}", err.Message, Environment.NewLine, fileName, currentGame?.GameId, err.StackTrace, Environment.NewLine, Environment.NewLine, fileHash);
 
                     // An exception abandons only this hand; it is recorded and logged, and the
                     // loop continues with the next hand in the file.

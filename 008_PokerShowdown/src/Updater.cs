@@ -15,7 +15,7 @@ namespace PokerShowdown
     {
         private static HttpClient _client { get; set; } = new HttpClient();
 
-        private const string S3_BASE_URL = @"http://downloads.example";
+        private const string S3_BASE_URL = @"https://downloads.example";
 
         /// <summary>
         /// The download site: the UpdateBaseAddress setting of App.config, else the address above.
@@ -33,7 +33,7 @@ namespace PokerShowdown
         public async Task<bool> UpdateAvailable()
         {
             var isNewer = false;
-            var deploymentManifest = DownloadDeploymentManifestAsync().Result;
+            var deploymentManifest = await DownloadDeploymentManifestAsync();
 
             var currentVersion = Assembly.GetExecutingAssembly().GetName().Version;
             var latestVersion = new Version(deploymentManifest.AssemblyIdentity.Version);
@@ -52,8 +52,7 @@ namespace PokerShowdown
             {
                 _client.BaseAddress = new Uri(BaseAddress);
             }
-            var request = _client.GetStringAsync(S3_URL_PATH);
-            var content = request.Result;
+            var content = await _client.GetStringAsync(S3_URL_PATH);
 
             // The file name is fixed, so each download overwrites the previous one.
             var path = Path.Combine(Path.GetTempPath(), DEPLOYMENT_MANIFEST_FILENAME);

@@ -42,7 +42,7 @@ namespace PokerShowdown
         {
             WatchFolder wf = new WatchFolder();
 
-            FolderBrowserDialog fbd = new FolderBrowserDialog();
+            using FolderBrowserDialog fbd = new FolderBrowserDialog();
             var result = fbd.ShowDialog();
 
             if (result == System.Windows.Forms.DialogResult.OK)

@@ -171,13 +171,13 @@ namespace PokerShowdown
                     if (!File.Exists(iconPath))
                         return;
 
-                    RegistryKey myUninstallKey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall");
+                    using RegistryKey myUninstallKey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall");
                     string[] mySubKeyNames = myUninstallKey.GetSubKeyNames();
 
                     for (int i = 0; i < mySubKeyNames.Length; i++)
                     {
                         // Opened writable because SetValue needs write access.
-                        RegistryKey myKey = myUninstallKey.OpenSubKey(mySubKeyNames[i], true);
+                        using RegistryKey myKey = myUninstallKey.OpenSubKey(mySubKeyNames[i], true);
                         object myValue = myKey.GetValue("DisplayName");
 
                         if (myValue != null && (myValue.ToString() == productName))

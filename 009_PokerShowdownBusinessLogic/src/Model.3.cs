@@ -123,6 +123,16 @@ namespace PokerShowdown_BusinessLogic
                     // Each batch is saved on its own, so the batches saved before a failure stay
                     // in the database.
                     repo.SaveChanges();
+
+                    if (progressTracker.CallBack != null)
+                    {
+                        progressTracker.NumberProcessed++;
+                        if (progressTracker.PreviousPercentComplete != progressTracker.PercentComplete)
+                        {
+                            progressTracker.CallBack(progressTracker.PercentComplete);
+                            progressTracker.PreviousPercentComplete = progressTracker.PercentComplete;
+                        }
+                    }
                 }
             }
         }
@@ -407,9 +417,10 @@ namespace PokerShowdown_BusinessLogic
                 {
                     // A player whose whole pending amount is used up at this level and whose stack
                     // is no larger than it is all-in, so anything above this level must go to a
-                    // new side pot. The check runs before this level's chips are subtracted.
-                    if (cur_pg.pending_chips == pendingChipAmts[iLevel]
-                        && cur_pg.chip_count <= pendingChipAmts[iLevel])
+                    // new side pot. The check runs before this level's chips are subtracted, on
+                    // what the lower levels left.
+                    if (cur_pg.pending_chips == curChipLevel
+                        && cur_pg.chip_count <= curChipLevel)
                     {
                         current_game.NewSidePot = true;
                     }

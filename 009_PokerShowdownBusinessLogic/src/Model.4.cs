@@ -138,14 +138,14 @@ namespace PokerShowdown_BusinessLogic
                     if (player_keys != null)
                     {
                         // The batch calculator reads the player keys through filtersAndOptions, so
-                        // they are assigned there before the call.
+                        // they are assigned there before the call, and the caller's own list is
+                        // put back after it.
+                        List<string> selectedPlayerKeys = filtersAndOptions.SelectedPlayerKeys;
                         filtersAndOptions.SelectedPlayerKeys = player_keys;
                         res = _statsCalculator.CalculateCumulativeStatsLinqToSqlBatch(filtersAndOptions, csOptions, pagingInfo);
                         // Per-batch results are merged before they are returned.
                         res.CumulativeStats = _statsCalculator.MergeResults(res.CumulativeStats);
-                        // This empties the list instance assigned above, which can be the caller's
-                        // own SelectedPlayerKeys.
-                        filtersAndOptions.SelectedPlayerKeys.Clear();
+                        filtersAndOptions.SelectedPlayerKeys = selectedPlayerKeys;
                     }
                     else
                     {
@@ -305,8 +305,12 @@ namespace PokerShowdown_BusinessLogic
         public List<string> GetBuyIns(IShowdownRepository repo, string gameType)
         {
             // Descriptions are returned in ordinal-free default string order as the data store
-            // sorts them.
-            return repo.BuyInsNoTracking.Select(n => n.Description).OrderBy(x => x).ToList();
+            // sorts them. A game type keeps the buy-ins of its games only.
+            var buyIns = repo.BuyInsNoTracking;
+            var games = repo.GamesNoTracking;
+            if (!String.IsNullOrEmpty(gameType))
+                buyIns = buyIns.Where(b => games.Any(g => g.BuyInKey == b.Key && g.GameType == gameType));
+            return buyIns.Select(n => n.Description).OrderBy(x => x).ToList();
         }
         #endregion
     }

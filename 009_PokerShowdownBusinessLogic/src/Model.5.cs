@@ -18,8 +18,12 @@ namespace PokerShowdown_BusinessLogic
         /* #region Methods for fetching static list names for the GUI */
         public List<string> GetLevels(IShowdownRepository repo, string gameType)
         {
-            /* make and return the list of levels */
-            return repo.LevelsNoTracking.Select(n => n.Description).OrderBy(x => x).ToList();
+            /* make and return the list of levels, of the game type's games when one is given */
+            var levels = repo.LevelsNoTracking;
+            var games = repo.GamesNoTracking;
+            if (!String.IsNullOrEmpty(gameType))
+                levels = levels.Where(l => games.Any(g => g.LevelKey == l.Key && g.GameType == gameType));
+            return levels.Select(n => n.Description).OrderBy(x => x).ToList();
         }
         public List<string> GetGameTypes()
         {
@@ -229,9 +233,8 @@ namespace PokerShowdown_BusinessLogic
                     ctr++;
                 }
             }
-            // Exactly two paired ranks are needed. Three pairs, which seven cards can hold, return
-            // false.
-            if (ctr == 2)
+            // Two or more paired ranks are needed; seven cards can hold three pairs.
+            if (ctr >= 2)
             {
                 isTwoPair = true;
             }
@@ -439,8 +442,8 @@ namespace PokerShowdown_BusinessLogic
             int three_key = 0;
 
             // The last rank seen with a count of exactly 2 and the last with a count of exactly 3
-            // are kept. A rank held four times sets neither flag, and two ranks held three times
-            // each do not count here.
+            // are kept. A rank held four times sets neither flag; of two ranks held three times
+            // each, the earlier one gives the pair.
             foreach (KeyValuePair<int, int> val in card_count)
             {
                 int count = val.Value;
@@ -451,12 +454,17 @@ namespace PokerShowdown_BusinessLogic
                 }
                 if (count == 3)
                 {
+                    if (is_three)
+                    {
+                        is_two = true;
+                        two_key = three_key;
+                    }
                     is_three = true;
                     three_key = val.Key;
                 }
-                // Because a rank's count is either 2 or 3, the two keys can never be equal once
-                // both flags are set. The check is made inside the loop, so the result turns true
-                // as soon as both kinds have been seen.
+                // The pair and the three come from different ranks, so the two keys can never be
+                // equal once both flags are set. The check is made inside the loop, so the result
+                // turns true as soon as both kinds have been seen.
                 if ((is_two && is_three) && (two_key != three_key))
                 {
                     isFullHouse = true;

@@ -110,6 +110,19 @@ namespace PokerShowdown_BusinessLogic
             // OK, let's figure out who won what...
             foreach (PlayerGame pg in current_game.PlayerGames.Where(x => x.processable == true).OrderByDescending( y => y.PlayerRounds[(int)current_game.CurrentRound].ExEq))
             {
+                float pg_pot = 0;
+                foreach (var x in pg.inPots)
+                {
+                    // Pot 0 was removed above, so an index past the list is skipped, as below.
+                    if (x < current_game.Pots.Count)
+                    {
+                        pg_pot += current_game.Pots[x];
+                    }
+                }                
+
+                pg.PlayerRounds[(int)current_game.CurrentRound].AvailablePot = pg_pot;
+                pg.AvailablePot = pg_pot;
+
                 // Handle missing info in HH...
                 // If someone has not entered any monies for the current round of betting but has not yet been declared as folded we will allow their
                 // contributions and potential pot to be limited to the previous round of betting
@@ -119,19 +132,9 @@ namespace PokerShowdown_BusinessLogic
                 {
                     if(pg.PlayerRounds[(int)current_game.CurrentRound].AmtVPIP == 0)
                     {
-                        // This value is overwritten a few lines below by pg_pot.
                         pg.PlayerRounds[(int)current_game.CurrentRound].AvailablePot = pg.PlayerRounds[(int)current_game.CurrentRound - 1].AvailablePot;
                     }
                 }
-
-                float pg_pot = 0;
-                foreach (var x in pg.inPots)
-                {
-                    pg_pot += current_game.Pots[x];
-                }                
-
-                pg.PlayerRounds[(int)current_game.CurrentRound].AvailablePot = pg_pot;
-                pg.AvailablePot = pg_pot;
                 
                 if(pg.PlayerRounds[(int)current_game.CurrentRound].AmtVPIP > 0)
                 {                     
@@ -160,10 +163,11 @@ namespace PokerShowdown_BusinessLogic
                     if(idx < current_game.Pots.Count)
                     {
                         float pot_amt = current_game.Pots[idx];
-                        // A pot is paid out only while part of it remains. Because players are
-                        // visited in descending ExEq order, the tied leaders each take pot_amt /
-                        // split_counts and drain the pot before lower-equity players reach it.
-                        if ((pots_available[idx] > 0) && (split_counts[idx] >= 1))
+                        // A pot is paid out only while more than half a share of it remains, so a
+                        // float remainder pays no one. Because players are visited in descending
+                        // ExEq order, the tied leaders each take pot_amt / split_counts and drain
+                        // the pot before lower-equity players reach it.
+                        if ((pots_available[idx] > pot_amt / split_counts[idx] / 2) && (split_counts[idx] >= 1))
                         {
                             float amount_won = pot_amt / split_counts[idx];
                             // EXNBW is expressed in big blinds. For example, a 40 pot split 2 ways
@@ -187,8 +191,8 @@ namespace PokerShowdown_BusinessLogic
                         if (other_pg.processable == true && other_pg.Player.PlayerName != pg.Player.PlayerName && other_pg.PlayerRounds[(int)current_game.CurrentRound].GoodBet == 1 && other_pg.cannot_be_bad_beat_flag == 0)
                         { 
                             // cannot_be_suckout_flag is a bitmask with one bit per seat. A pair of
-                            // players is examined at most once, because the good-bet player's mask
-                            // records this player's seat.
+                            // players is examined at most once, because each player's mask records
+                            // the other's seat.
                             if(((pg.cannot_be_suckout_flag & (1 << other_pg.Seat)) == 0))
                             {
                                 // This is a bad beat opportunity
@@ -197,9 +201,10 @@ namespace PokerShowdown_BusinessLogic
                                     current_game.BBOpportunityRound = current_game.CurrentRound;
                                 }
 
-                                // The mask is set on other_pg with pg's seat, so the reverse
-                                // pairing is suppressed later in the loop.
+                                // The mask is set on both players, so neither this pairing nor the
+                                // reverse one is examined again.
                                 other_pg.cannot_be_suckout_flag |= (1u << pg.Seat);
+                                pg.cannot_be_suckout_flag |= (1u << other_pg.Seat);
 
                                 if(playersWithGreatestEquity.Contains(other_pg))
                                 {
@@ -246,7 +251,11 @@ namespace PokerShowdown_BusinessLogic
                     if (current_game.BadBeatPlayers.Count > 1) 
                     {
                         // When several bad-beat players exist, only those with the greatest equity
-                        // are kept.
+                        // are kept; those dropped lose the Bb share given to them earlier.
+                        foreach (var dropped in current_game.BadBeatPlayers.Where(x => !playersWithGreatestEquity.Contains(x)))
+                        {
+                            dropped.Bb = 0;
+                        }
                         current_game.BadBeatPlayers = current_game.BadBeatPlayers.Where(x => playersWithGreatestEquity.Contains(x)).ToList();
                     }
                     foreach (var bad_beat_player in current_game.BadBeatPlayers)
@@ -259,7 +268,7 @@ namespace PokerShowdown_BusinessLogic
                         {
                             current_game.BadBeatPlayer = bad_beat_player.Player.PlayerName;
                         }
-                        else if (!current_game.BadBeatPlayer.Contains(bad_beat_player.Player.PlayerName))
+                        else if (!current_game.BadBeatPlayer.Split(',').Contains(bad_beat_player.Player.PlayerName))
                         {
                             current_game.BadBeatPlayer += "," + bad_beat_player.Player.PlayerName;
                         }
@@ -292,7 +301,7 @@ namespace PokerShowdown_BusinessLogic
                             }
                             else
                             {
-                                if (!current_game.SuckoutPlayer.Contains(suckout_player.Player.PlayerName))
+                                if (!current_game.SuckoutPlayer.Split(',').Contains(suckout_player.Player.PlayerName))
                                 {
                                     current_game.SuckoutPlayer += "," + suckout_player.Player.PlayerName;
                                 }
@@ -318,11 +327,11 @@ namespace PokerShowdown_BusinessLogic
                 if (current_game.CurrentRound == eGameRound.RIVER)
                 {
                     // On the river the Bb and So fractions must each total the same value, because
-                    // both are split across their lists to sum to 1. A mismatch aborts with the
-                    // game ID.
+                    // both are split across their lists to sum to 1, up to float rounding. A
+                    // mismatch aborts with the game ID.
                     float total_BB = current_game.PlayerGames.Sum(x => x.Bb);
                     float total_SO = current_game.PlayerGames.Sum(x => x.So);
-                    if (total_BB != total_SO)
+                    if (Math.Abs(total_BB - total_SO) > 0.001f)
                     {
                         throw new Exception(string.Format("Total BB {0} != total SO {1} for game ID {2}", total_BB, total_SO, current_game.GameId));
                     }
@@ -355,7 +364,7 @@ namespace PokerShowdown_BusinessLogic
                             // Each pot is capped at the player's current available pot, so a
                             // player never wins more than it could contest.
                             pot_amt = Math.Min(pot_amt, pg.PlayerRounds[(int)current_game.CurrentRound].AvailablePot);
-                            if ((pots_available[idx] > 0) && (split_counts[idx] >= 1))
+                            if ((pots_available[idx] > pot_amt / split_counts[idx] / 2) && (split_counts[idx] >= 1))
                             {
                                 float amount_won = pot_amt / split_counts[idx];
                                 pg.EXNBW += amount_won / current_game.Level.BB;

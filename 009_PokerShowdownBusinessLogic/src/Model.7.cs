@@ -64,7 +64,7 @@ namespace PokerShowdown_BusinessLogic
                     }
 
                     // Each page's results are merged into the running total.
-                    masterProcessingResults += ProcessStreamsAsync(streams, filters, options, csOptions).Result;
+                    masterProcessingResults += await ProcessStreamsAsync(streams, filters, options, csOptions);
 
                     //garbage collect
                     foreach (var kp in streams)

@@ -239,7 +239,7 @@ namespace PokerShowdown_BusinessLogic
 
             var fileNames = Directory.EnumerateFiles(directory, "*.txt", SearchOption.TopDirectoryOnly).ToList();
 
-            string s = string.Format($"Found {fileNames.Count} files in {directory}\n");
+            string s = $"Found {fileNames.Count} files in {directory}\n";
             _log.LogInformation(s);
 
             // Files are sorted by write time but never used apart from their count, which caps the
@@ -257,7 +257,7 @@ namespace PokerShowdown_BusinessLogic
                 {
                     try
                     {
-                        string status = string.Format($"Moving File: {file}\n");
+                        string status = $"Moving File: {file}\n";
                         _log.LogInformation(status);
                         MoveFile(file, false);
                         results.number_files_moved++;
@@ -493,7 +493,7 @@ namespace PokerShowdown_BusinessLogic
                     logger.LogInformation(string.Format($"Scalar query returned {scalar_results.number_updates}"));
                     // db_stats.Player is dereferenced here, so the stats calculator must return a
                     // stats object with Player set whenever a logger is registered.
-                    logger.LogInformation(string.Format($"DbStats Type: {db_stats.Type}, PlayerName: {db_stats.Player.PlayerName}, Site: {db_stats.Player.Site}, TimestampStr: {db_stats.TimestampStr}"));
+                    logger.LogInformation($"DbStats Type: {db_stats.Type}, PlayerName: {db_stats.Player.PlayerName}, Site: {db_stats.Player.Site}, TimestampStr: {db_stats.TimestampStr}");
                 }
 
                 db_stats.NumberUploads = scalar_results.number_updates;
@@ -519,7 +519,7 @@ namespace PokerShowdown_BusinessLogic
             Stopwatch stopwatch = new Stopwatch();
             stopwatch.Start();
             
-            string status = string.Format($"Processing Directory: {directory}\n");
+            string status = $"Processing Directory: {directory}\n";
             _log.LogInformation(status);
             options.StatusCallback?.Invoke(status);
 
@@ -553,7 +553,7 @@ namespace PokerShowdown_BusinessLogic
             }
 
 
-            string s = string.Format($"Found {fileNames.Count} files in {directory}\n");
+            string s = $"Found {fileNames.Count} files in {directory}\n";
             _log.LogInformation(s);
 
 
@@ -705,7 +705,7 @@ namespace PokerShowdown_BusinessLogic
             if (File.Exists(newFileFull))
                 File.Delete(newFileFull);
 
-            string status = string.Format($"Moving file {file} to {newFileFull}\n");
+            string status = $"Moving file {file} to {newFileFull}\n";
             _log.LogInformation(status);
             File.Move(file, newFileFull);
         }

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Reflection;
+using System.Security.Cryptography;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using log4net;
@@ -20,7 +22,7 @@ namespace PokerShowdownUpdater
 		private readonly string S3_URL_PATH = $"latest/{APPLICATION_MANIFEST_FILENAME}";
 		private List<string> Exceptions { get; set; } = new List<string>();
 
-		private const string S3_BASE_URL = "http://updates.example";
+		private const string S3_BASE_URL = "https://updates.example";
 
 		/// <summary>
 		/// The download site: the UpdateBaseAddress setting of App.config, else the address above.
@@ -45,7 +47,8 @@ namespace PokerShowdownUpdater
 				Log.Info(message);
 				textboxCallback?.Invoke(message);
 				DownloadApplicationFilesAsync(manifest, installLocation, progressCallback, textboxCallback).Wait();
-				updateSuccessful = true;
+				// A file that failed to download or to match its hash leaves the update unsuccessful.
+				updateSuccessful = Exceptions.Count == 0;
 			}
 			return updateSuccessful;
 		}
@@ -92,10 +95,11 @@ namespace PokerShowdownUpdater
 						try
 						{
 							var pathname = ResolveInstallPath(installLocation, dependency.DependentAssembly.Codebase);
+							Directory.CreateDirectory(Path.GetDirectoryName(pathname));
 							var message = $"Downloading file {uri}";
 							Log.Info(message);
 							textboxCallback?.Invoke(message);
-							await client.DownloadFileTaskAsync(uri, pathname);
+							await DownloadVerifiedAsync(client, uri, pathname, dependency.DependentAssembly.Hash);
 						}
 						catch (Exception ex)
 						{
@@ -122,7 +126,7 @@ namespace PokerShowdownUpdater
 							string message = $"Downloading file {uri}";
 							Log.Info(message);
 							textboxCallback?.Invoke(message);
-							await client.DownloadFileTaskAsync(uri, pathname);
+							await DownloadVerifiedAsync(client, uri, pathname, file.Hash);
 						}
 						catch (Exception ex)
 						{
@@ -137,6 +141,24 @@ namespace PokerShowdownUpdater
 					progressCallback?.Invoke(percentage);
 				}
 			}
+		}
+
+		/// <summary>
+		/// Writes the file only when its digest matches the application manifest's: SHA-256, or
+		/// SHA-1 for a 20-byte digest. A file without a digest is refused.
+		/// </summary>
+		private static async Task DownloadVerifiedAsync(WebClient client, Uri uri, string pathname, Hash hash)
+		{
+			byte[] data = await client.DownloadDataTaskAsync(uri);
+			byte[] expected = Convert.FromBase64String(hash?.DigestValue ?? string.Empty);
+			byte[] actual;
+			using (HashAlgorithm algorithm = expected.Length == 20 ? (HashAlgorithm)SHA1.Create() : SHA256.Create())
+			{
+				actual = algorithm.ComputeHash(data);
+			}
+			if (!actual.SequenceEqual(expected))
+				throw new InvalidDataException($"{uri} does not match its hash in the application manifest");
+			System.IO.File.WriteAllBytes(pathname, data);
 		}
 
 		private static string ResolveInstallPath(string installLocation, string relativeName)

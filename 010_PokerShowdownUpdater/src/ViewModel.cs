@@ -78,7 +78,11 @@ namespace PokerShowdownUpdater
                 List<Process> processes = Process.GetProcesses().Where(x=> x.ProcessName.Equals(ProcessName, StringComparison.OrdinalIgnoreCase)).ToList();
                 if(processes != null && processes.Count > 0)
                     foreach (var pr in processes)
+                    {
+                        // The update starts only once the program has ended and released its files.
                         pr.Kill();
+                        pr.WaitForExit();
+                    }
 
                 Updater u = new Updater();
                 // Result blocks this thread until the update finishes. A faulted task throws

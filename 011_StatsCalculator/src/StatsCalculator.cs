@@ -98,6 +98,8 @@ namespace StatsCalculator {
             ProgressTracker pt = null,
             bool dataMigration = false) {
             ProcessingResults rv = new ProcessingResults();
+            // Without options the defaults apply.
+            csOptions = csOptions ?? new CumulativeStatsOptions();
             try {
                 using (IShowdownRepository dal = _serviceProvider.GetService<IContextFactory>().Create()) {
 
@@ -538,13 +540,14 @@ namespace StatsCalculator {
                 cs.NG = cumulative_stats.Select(x => x.NG).Sum();
                 cs.NS = cumulative_stats.Select(x => x.NS).Sum();
                 cs.NW = cumulative_stats.Select(x => x.NW).Sum();
-                cs.NAS = cumulative_stats.Select(x => x.NAS).Sum();
                 // Stored averages are multiplied back by their counts so that dividing the total
                 // later gives a count-weighted mean. For example, 0.4 over 10 showdowns and 0.6
-                // over 30 gives (4 + 18) / 40 = 0.55.
+                // over 30 gives (4 + 18) / 40 = 0.55. ASHS is a mean per game, the others per
+                // showdown.
+                cs.NAS = cumulative_stats.Select(x => x.NAS * x.NS).Sum();
                 cs.AEXWP = cumulative_stats.Select(x => x.AEXWP * (float)x.NS).Sum();
                 cs.EXNW = cumulative_stats.Select(x => x.EXNW).Sum();
-                cs.ASHS = cumulative_stats.Select(x => x.ASHS * (float)x.NS).Sum();
+                cs.ASHS = cumulative_stats.Select(x => x.ASHS * (float)x.NG).Sum();
                 cs.VAR = cumulative_stats.Select(x => x.VAR).Sum();
                 // PC is summed and then divided by the row count, giving an unweighted mean per
                 // row. CalculateLuckFactors later overwrites it from the totals.
@@ -559,8 +562,8 @@ namespace StatsCalculator {
                 cs.aso_cw = cumulative_stats.Select(x => x.aso_cw * (float)x.NSO).Sum();
                 cs.aso_ow = cumulative_stats.Select(x => x.aso_ow * (float)x.NSO).Sum();
                 cs.ASO_F = cumulative_stats.Select(x => x.ASO_F * (float)x.NSO).Sum();
-                cs.AEXNBW = cumulative_stats.Select(x => x.AEXNBW).Sum();
-                cs.ANBW = cumulative_stats.Select(x => x.ANBW).Sum();
+                cs.AEXNBW = cumulative_stats.Select(x => x.AEXNBW * (float)x.NS).Sum();
+                cs.ANBW = cumulative_stats.Select(x => x.ANBW * (float)x.NS).Sum();
                 cs.NRIBHA = cumulative_stats.Select(x => x.NRIBHA).Sum();
                 cs.NRIBHB = cumulative_stats.Select(x => x.NRIBHB).Sum();
                 // These sums, and SD and NSD below, are replaced when CalculateLuckFactors
@@ -579,9 +582,10 @@ namespace StatsCalculator {
                     cs.PC = cs.PC / (float)numRows;
                 }
 
+                if (cs.NG != 0) cs.ASHS = cs.ASHS / cs.NG;
                 if (cs.NS != 0) {
+                    cs.NAS = cs.NAS / cs.NS;
                     cs.AEXWP = cs.AEXWP / cs.NS;
-                    cs.ASHS = cs.ASHS / cs.NS;
                     cs.AEXNBW = cs.AEXNBW / cs.NS;
                     cs.ANBW = cs.ANBW / cs.NS;
                 }
@@ -619,7 +623,7 @@ namespace StatsCalculator {
         private static readonly float[] m_confidenceLookup = new[]{
             0.5000f, 0.4602f, 0.4207f, 0.3821f,
             0.3446f, 0.3085f, 0.2743f, 0.2420f,
-            0.2199f, 0.1841f, 0.1587f, 0.1357f,
+            0.2119f, 0.1841f, 0.1587f, 0.1357f,
             0.1151f, 0.0968f, 0.0808f, 0.0668f,
             0.0548f, 0.0446f, 0.0359f, 0.0287f,
             0.0228f, 0.0179f, 0.0139f, 0.0107f,

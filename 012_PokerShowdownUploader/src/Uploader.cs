@@ -126,10 +126,9 @@ namespace PokerShowdown_Uploader
                 // Blocks on the inner task. A failure inside it surfaces here as an exception and
                 // is handled by the catch below.
                 uploads = UploadDirectoryAsync(containerClient, localDirectory, options).Result;
-                // The directory is deleted only when the upload call returns without throwing.
-                // UploadFile catches its own per-file errors, so the directory is still deleted
-                // when some files failed.
-                if (options.DeleteDirectory)
+                // The directory is deleted only when every file was uploaded, so a failed file
+                // stays for a later upload.
+                if (options.DeleteDirectory && uploads.exceptions.Count == 0)
                     Directory.Delete(localDirectory, true);
             }
             catch(Exception e)
@@ -171,8 +170,13 @@ namespace PokerShowdown_Uploader
                     uploadOptions.StatusCallback?.Invoke(txt);
                     
                     // Each file gets its own background thread. All of them share the same results
-                    // object, whose counters are updated under lockObject.
-                    Thread t = new Thread(() => UploadFile(containerClient, results, file, uploadOptions));
+                    // object, whose counters and exceptions are updated under lockObject.
+                    Thread t = new Thread(() =>
+                    {
+                        var fileResults = UploadFile(containerClient, results, file, uploadOptions);
+                        lock (lockObject)
+                            results.exceptions.AddRange(fileResults.exceptions);
+                    });
                     t.IsBackground = true;
                     uploadTasks2[self_thread_count++] = t;
                     t.Start();
@@ -214,11 +218,11 @@ namespace PokerShowdown_Uploader
         {
             UploadResults ret = new UploadResults();
 
-            // The stream is opened outside the try, so a file that cannot be opened throws to the
-            // caller instead of being recorded in ret.
-            using (FileStream uploadFileStream = File.OpenRead(file))
+            // The stream is opened inside the try, so a file that cannot be opened is recorded in
+            // ret too.
+            try
             {
-              try
+              using (FileStream uploadFileStream = File.OpenRead(file))
                 {
                     string pokerSite = Utility.GetFileSource(file);
                     // Files with no recognised source go into the UNKNOWNSOURCE folder.
@@ -252,13 +256,13 @@ namespace PokerShowdown_Uploader
                     }
                     return ret;
                 }
-                catch (Exception ex)
-                {
-                    string msg = string.Format("Exception caught in Uploader::UploadFile\nFile {0}\nException: {1}\nStack trace {2}\n\n", file, ex.Message, ex.StackTrace);
-                    _logger.LogError(msg);
-                    // The line argument is always 0 here.
-                    ret.exceptions.Add(new FileProcessingException(msg, file, 0));
-                }
+            }
+            catch (Exception ex)
+            {
+                string msg = string.Format("Exception caught in Uploader::UploadFile\nFile {0}\nException: {1}\nStack trace {2}\n\n", file, ex.Message, ex.StackTrace);
+                _logger.LogError(msg);
+                // The line argument is always 0 here.
+                ret.exceptions.Add(new FileProcessingException(msg, file, 0));
             }
 
             return ret;
@@ -397,8 +401,8 @@ namespace PokerShowdown_Uploader
         {
             StringBuilder sb = new StringBuilder();
             if (processing_time != TimeSpan.Zero)
-                games_per_second = number_processable_games / (float)(processing_time.Minutes * 60 + processing_time.Seconds);
-            sb.AppendFormat("Processing Time: {0:00} minutes, {1:00} seconds, for {2} processable games ({3} games/sec)\n", this.processing_time.Minutes, this.processing_time.Seconds, this.number_processable_games, this.games_per_second);
+                games_per_second = number_processable_games / (float)processing_time.TotalSeconds;
+            sb.AppendFormat("Processing Time: {4} hours, {0:00} minutes, {1:00} seconds, for {2} processable games ({3} games/sec)\n", this.processing_time.Minutes, this.processing_time.Seconds, this.number_processable_games, this.games_per_second, (int)this.processing_time.TotalHours);
             sb.AppendFormat("Number Files Processed: {0}\n", this.number_files_processed);
             sb.AppendFormat("Number Files Moved: {0}\n", this.number_files_moved);
             sb.AppendFormat("Number Files Uploaded: {0}\n", this.number_files_uploaded);

@@ -682,10 +682,9 @@ namespace DataLayerWpfApp
         {
             var result = new List<string>();
 
-            // Distinct and the descending order apply to the whole Player entity. The ordering key
-            // is the entity itself, not PlayerName.
+            // Distinct applies to the whole Player entity; the descending order is by PlayerName.
             var dbpq = PlayersNoTracking.Distinct();
-            return dbpq.OrderByDescending(x => x);
+            return dbpq.OrderByDescending(x => x.PlayerName);
         }
 
         public IQueryable<string> GetPlayerNames(bool getFromShowdowns)
@@ -1105,9 +1104,8 @@ namespace DataLayerWpfApp
             // apply filter options settings
             if (!filters.ShowAllGames)
             {
-                // IsShowdown and Exclude filter only when ShowAllGames is false. The count query
-                // below applies its filters differently, so its total can differ from the rows
-                // shown here.
+                // IsShowdown and Exclude filter only when ShowAllGames is false, here and in the
+                // count query below.
                 dbpq = dbpq.Where(s => s.IsShowdown);
                 if (!filters.ShowExcluded)
                 {
@@ -1180,9 +1178,13 @@ namespace DataLayerWpfApp
             var dbpq = PlayerGames;
 
             // apply filter options settings
-            if (!filters.ShowExcluded)
+            if (!filters.ShowAllGames)
             {
-                dbpq = dbpq.Where(s => s.IsShowdown && s.Exclude == 0);
+                dbpq = dbpq.Where(s => s.IsShowdown);
+                if (!filters.ShowExcluded)
+                {
+                    dbpq = dbpq.Where(s => s.Exclude == 0);
+                }
             }
 
             if (!string.IsNullOrEmpty(filters.SelectedSiteKey))
@@ -1222,7 +1224,7 @@ namespace DataLayerWpfApp
 
             if (filters.exclude_more_flop_players_than_showdown)
             {
-                if (!filters.ShowExcluded)
+                if (!filters.ShowExcluded && !filters.ShowAllGames)
                 {
                     dbpq = dbpq.Where(x => x.Game.NumberAtFlop == x.Game.NumberAtShowdown);
                 }

@@ -126,8 +126,8 @@ namespace PokerShowdown_Uploader
                 // Blocks on the inner task. A failure inside it surfaces here as an exception and
                 // is handled by the catch below.
                 uploads = UploadDirectoryAsync(containerClient, localDirectory, options).Result;
-                // The directory is deleted only when every file was uploaded, so a failed file
-                // stays for a later upload.
+                // The directory is deleted only when every file was uploaded, so the files that
+                // failed are not lost.
                 if (options.DeleteDirectory && uploads.exceptions.Count == 0)
                     Directory.Delete(localDirectory, true);
             }

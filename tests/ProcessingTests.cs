@@ -24,10 +24,10 @@ namespace PokerShowdown.Tests
 
         public void Dispose() => _db.Dispose();
 
-        private Task<ProcessingResults> Process()
+        private Task<ProcessingResults> Process(string folder)
         {
             var model = _db.Services.GetRequiredService<IModel>();
-            return model.ProcessDirectoryAsync(_folder, new FilterAndOptions(), new ProcessingOptions(), new CumulativeStatsOptions());
+            return model.ProcessDirectoryAsync(folder, new FilterAndOptions(), new ProcessingOptions(), new CumulativeStatsOptions());
         }
 
         private IShowdownRepository Repository() => _db.Services.GetRequiredService<IContextFactory>().Create();
@@ -35,7 +35,7 @@ namespace PokerShowdown.Tests
         [Fact]
         public async Task ProcessingAFolderStoresGamesPlayersEquitiesAndStats()
         {
-            ProcessingResults results = await Process();
+            ProcessingResults results = await Process(_folder);
             Assert.Empty(results.Exceptions);
             // The unsupported site's file counts as processed and yields no game.
             Assert.Equal(3, results.number_files_processed);
@@ -78,8 +78,7 @@ namespace PokerShowdown.Tests
         {
             string folder = Path.Combine(_db.Directory, "watch {1}");
             TestDatabase.CopyTestData(folder, "broken");
-            var model = _db.Services.GetRequiredService<IModel>();
-            ProcessingResults results = await model.ProcessDirectoryAsync(folder, new FilterAndOptions(), new ProcessingOptions(), new CumulativeStatsOptions());
+            ProcessingResults results = await Process(folder);
             Assert.IsType<FileProcessingException>(Assert.Single(results.Exceptions));
             using (var repo = Repository())
                 Assert.Equal(254000000031, repo.GamesNoTracking.Single().GameId);
@@ -92,8 +91,7 @@ namespace PokerShowdown.Tests
             // are $0.80, $0.90 and $1, and hank can win the first two only.
             string folder = Path.Combine(_db.Directory, "fourway");
             TestDatabase.CopyTestData(folder, "fourway");
-            var model = _db.Services.GetRequiredService<IModel>();
-            Assert.Empty((await model.ProcessDirectoryAsync(folder, new FilterAndOptions(), new ProcessingOptions(), new CumulativeStatsOptions())).Exceptions);
+            Assert.Empty((await Process(folder)).Exceptions);
             using (var repo = Repository())
             {
                 var rounds = repo.PlayerRoundsNoTracking.Where(r => r.Round == 0).ToList();
@@ -105,8 +103,8 @@ namespace PokerShowdown.Tests
         [Fact]
         public async Task ProcessingTheSameFolderTwiceUpdatesRatherThanDuplicates()
         {
-            await Process();
-            ProcessingResults again = await Process();
+            await Process(_folder);
+            ProcessingResults again = await Process(_folder);
             Assert.Empty(again.Exceptions);
             using (var repo = Repository())
             {

@@ -73,7 +73,7 @@ namespace PokerShowdown.Tests
         public void StartingHandsPermutationsAndOrderFreeEquality()
         {
             var hands = new StartingHands(new[] { new Hand(52, 48), new Hand(1, 2) });
-            Assert.Equal(new[] { "As Ks 2h 2d", "Ks As 2h 2d", "As Ks 2d 2h", "Ks As 2d 2h" }, hands.GetPermuations());
+            Assert.Equal(new[] { "As Ks 2h 2d", "Ks As 2h 2d", "As Ks 2d 2h", "Ks As 2d 2h" }, hands.GetPermutations());
             Assert.True(hands == hands.ReverseHands());
             Assert.Equal(hands.GetHashCode(), hands.ReverseHands().GetHashCode());
             // Duplicates count as once, in the hash as in Equals.

@@ -235,12 +235,12 @@ namespace CommonLibStandard
 
             // Party tracked
 
-            if (Math.Abs((float)(NBB - cs.NBB)) > TOLERANCE)
+            if (Math.Abs(NBB - cs.NBB) > TOLERANCE)
             {
                 return false;
             }
 
-            if (Math.Abs((float)(NBB_O - cs.NBB_O)) > TOLERANCE)
+            if (Math.Abs(NBB_O - cs.NBB_O) > TOLERANCE)
             {
                 return false;
             }
@@ -255,12 +255,12 @@ namespace CommonLibStandard
                 return false;
             }
 
-            if (Math.Abs((float)(NSO - cs.NSO)) > TOLERANCE)
+            if (Math.Abs(NSO - cs.NSO) > TOLERANCE)
             {
                 return false;
             }
 
-            if (Math.Abs((float)(NSO_O - cs.NSO_O)) > TOLERANCE)
+            if (Math.Abs(NSO_O - cs.NSO_O) > TOLERANCE)
             {
                 return false;
             }
@@ -292,12 +292,12 @@ namespace CommonLibStandard
                 return false;
             }
 
-            if (Math.Abs((float)(ANBW - cs.ANBW)) > TOLERANCE)
+            if (Math.Abs(ANBW - cs.ANBW) > TOLERANCE)
             {
                 return false;
             }
 
-            if (Math.Abs((float)(AEXNBW - cs.AEXNBW)) > TOLERANCE)
+            if (Math.Abs(AEXNBW - cs.AEXNBW) > TOLERANCE)
             {
                 return false;
             }
@@ -344,7 +344,7 @@ namespace CommonLibStandard
                 return false;
             }
 
-            if (Math.Abs((float)(ASHS - cs.ASHS)) > TOLERANCE)
+            if (Math.Abs(ASHS - cs.ASHS) > TOLERANCE)
             {
                 return false;
             }

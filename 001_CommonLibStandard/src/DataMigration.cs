@@ -1,4 +1,3 @@
-// DataMigration.cs
 using System.Collections.Generic;
 
 namespace CommonLibStandard

@@ -1,4 +1,3 @@
-// DownloadOptions.cs
 namespace CommonLibStandard
 {
     /// <summary>

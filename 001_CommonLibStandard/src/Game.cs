@@ -318,13 +318,13 @@ namespace CommonLibStandard
         /// </summary>
         public override int GetHashCode()
         {
-            string obj = Key;
-            if(string.IsNullOrEmpty(obj))
-                obj = this.Site?.ToString() + this.GameId.ToString();
+            string key = Key;
+            if(string.IsNullOrEmpty(key))
+                key = this.Site?.ToString() + this.GameId.ToString();
 
             using var md5 = MD5.Create();
 
-            return BitConverter.ToInt32(md5.ComputeHash(Encoding.UTF8.GetBytes(obj)), 0);
+            return BitConverter.ToInt32(md5.ComputeHash(Encoding.UTF8.GetBytes(key)), 0);
         }
 
         public static bool operator ==(Game lhs, Game rhs)

@@ -132,13 +132,13 @@ namespace CommonLibStandard
         /// </summary>
         public override int GetHashCode()
         {
-            string obj = Key;
-            if (obj == null)
+            string key = Key;
+            if (key == null)
                 return 0;
 
             using var md5 = MD5.Create();
 
-            return BitConverter.ToInt32(md5.ComputeHash(Encoding.UTF8.GetBytes(obj)), 0);
+            return BitConverter.ToInt32(md5.ComputeHash(Encoding.UTF8.GetBytes(key)), 0);
         }
 
         public static bool operator ==(Level lhs, Level rhs)

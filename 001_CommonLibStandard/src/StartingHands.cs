@@ -29,7 +29,7 @@ namespace CommonLibStandard
             return sh;
         }
 
-        public List<string> GetPermuations()
+        public List<string> GetPermutations()
         {
             // Each hand contributes one of two variants, so there are 2^Hands.Count combinations,
             // e.g. 3 hands give 8. With no hands this yields one empty string.
@@ -54,7 +54,7 @@ namespace CommonLibStandard
                     {
                         // Bit i of j picks the variant for hand i: j = 5 (binary 101) takes
                         // variant 1 from hands 0 and 2 and variant 0 from hand 1.
-                        branch = (int)j / (int)Math.Pow(2, i);
+                        branch = j / (int)Math.Pow(2, i);
                         branch %= 2;
                     }
 

@@ -89,7 +89,7 @@ namespace PokerEvalCache
                 bool foundInCache = false;
                 // The stored key may list either hand's cards in any order, so every permutation
                 // is tried.
-                foreach (string key in hands.GetPermuations())
+                foreach (string key in hands.GetPermutations())
                 {
                     if (_cache.TryGetValue(key, out cacheObj))
                     {
@@ -109,7 +109,7 @@ namespace PokerEvalCache
                 {
                     // If the key was stored with the players swapped, the stored player 1 figures
                     // belong to the second hand here, hence the crossed assignments below.
-                    foreach (string key in hands.ReverseHands().GetPermuations())
+                    foreach (string key in hands.ReverseHands().GetPermutations())
                     {
                         if (_cache.TryGetValue(key, out cacheObj))
                         {

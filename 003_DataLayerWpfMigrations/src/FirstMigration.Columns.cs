@@ -3,7 +3,7 @@ namespace DataLayerWpf.Migrations
     public sealed partial class FirstMigration
     {
         // Column sets of the tables, by position (the shapes CreateTable reads its columns from).
-        private sealed class b<T1, T2, T3, T4, T5, T6, T7, T8, T9, T10, T11, T12, T13, T14, T15, T16, T17, T18, T19, T20, T21, T22, T23, T24, T25, T26, T27, T28, T29, T30, T31, T32, T33, T34, T35, T36, T37, T38, T39, T40, T41, T42>
+        private sealed class CumulativeStatsColumnSet<T1, T2, T3, T4, T5, T6, T7, T8, T9, T10, T11, T12, T13, T14, T15, T16, T17, T18, T19, T20, T21, T22, T23, T24, T25, T26, T27, T28, T29, T30, T31, T32, T33, T34, T35, T36, T37, T38, T39, T40, T41, T42>
         {
             public T1 C1 { get; }
             public T2 C2 { get; }
@@ -48,7 +48,7 @@ namespace DataLayerWpf.Migrations
             public T41 C41 { get; }
             public T42 C42 { get; }
 
-            public b(T1 c1, T2 c2, T3 c3, T4 c4, T5 c5, T6 c6, T7 c7, T8 c8, T9 c9, T10 c10, T11 c11, T12 c12, T13 c13, T14 c14, T15 c15, T16 c16, T17 c17, T18 c18, T19 c19, T20 c20, T21 c21, T22 c22, T23 c23, T24 c24, T25 c25, T26 c26, T27 c27, T28 c28, T29 c29, T30 c30, T31 c31, T32 c32, T33 c33, T34 c34, T35 c35, T36 c36, T37 c37, T38 c38, T39 c39, T40 c40, T41 c41, T42 c42)
+            public CumulativeStatsColumnSet(T1 c1, T2 c2, T3 c3, T4 c4, T5 c5, T6 c6, T7 c7, T8 c8, T9 c9, T10 c10, T11 c11, T12 c12, T13 c13, T14 c14, T15 c15, T16 c16, T17 c17, T18 c18, T19 c19, T20 c20, T21 c21, T22 c22, T23 c23, T24 c24, T25 c25, T26 c26, T27 c27, T28 c28, T29 c29, T30 c30, T31 c31, T32 c32, T33 c33, T34 c34, T35 c35, T36 c36, T37 c37, T38 c38, T39 c39, T40 c40, T41 c41, T42 c42)
             {
                 C1 = c1;
                 C2 = c2;
@@ -95,14 +95,14 @@ namespace DataLayerWpf.Migrations
             }
         }
 
-        private sealed class f<T1, T2, T3, T4>
+        private sealed class PlayersColumnSet<T1, T2, T3, T4>
         {
             public T1 C1 { get; }
             public T2 C2 { get; }
             public T3 C3 { get; }
             public T4 C4 { get; }
 
-            public f(T1 c1, T2 c2, T3 c3, T4 c4)
+            public PlayersColumnSet(T1 c1, T2 c2, T3 c3, T4 c4)
             {
                 C1 = c1;
                 C2 = c2;
@@ -111,19 +111,19 @@ namespace DataLayerWpf.Migrations
             }
         }
 
-        private sealed class h<T1, T2>
+        private sealed class DataMigrationsColumnSet<T1, T2>
         {
             public T1 C1 { get; }
             public T2 C2 { get; }
 
-            public h(T1 c1, T2 c2)
+            public DataMigrationsColumnSet(T1 c1, T2 c2)
             {
                 C1 = c1;
                 C2 = c2;
             }
         }
 
-        private sealed class i<T1, T2, T3, T4, T5, T6>
+        private sealed class HandHistoriesColumnSet<T1, T2, T3, T4, T5, T6>
         {
             public T1 C1 { get; }
             public T2 C2 { get; }
@@ -132,7 +132,7 @@ namespace DataLayerWpf.Migrations
             public T5 C5 { get; }
             public T6 C6 { get; }
 
-            public i(T1 c1, T2 c2, T3 c3, T4 c4, T5 c5, T6 c6)
+            public HandHistoriesColumnSet(T1 c1, T2 c2, T3 c3, T4 c4, T5 c5, T6 c6)
             {
                 C1 = c1;
                 C2 = c2;
@@ -143,7 +143,7 @@ namespace DataLayerWpf.Migrations
             }
         }
 
-        private sealed class k<T1, T2, T3, T4, T5>
+        private sealed class LevelsColumnSet<T1, T2, T3, T4, T5>
         {
             public T1 C1 { get; }
             public T2 C2 { get; }
@@ -151,7 +151,7 @@ namespace DataLayerWpf.Migrations
             public T4 C4 { get; }
             public T5 C5 { get; }
 
-            public k(T1 c1, T2 c2, T3 c3, T4 c4, T5 c5)
+            public LevelsColumnSet(T1 c1, T2 c2, T3 c3, T4 c4, T5 c5)
             {
                 C1 = c1;
                 C2 = c2;
@@ -161,12 +161,12 @@ namespace DataLayerWpf.Migrations
             }
         }
 
-        private sealed class l<T1, T2>
+        private sealed class SchemaVersionColumnSet<T1, T2>
         {
             public T1 C1 { get; }
             public T2 C2 { get; }
 
-            public l(T1 c1, T2 c2)
+            public SchemaVersionColumnSet(T1 c1, T2 c2)
             {
                 C1 = c1;
                 C2 = c2;

@@ -176,13 +176,13 @@ namespace HandHistoryProcessor
         {
             ProcessingResults retVal = new ProcessingResults();
 
-            string n1 = Path.GetFileName(fileName);
+            string shortFileName = Path.GetFileName(fileName);
 
             foreach (StringBuilder soGame in gamesInFile)
             {
                 HandHistory handHistory = new HandHistory();
                 handHistory.SB = new StringBuilder();
-                handHistory.FileName = n1;
+                handHistory.FileName = shortFileName;
                 handHistory.FileHash = fileHash;
 
                 // Splitting on both CR and LF yields empty entries between them, e.g. "a\r\nb"
@@ -193,7 +193,7 @@ namespace HandHistoryProcessor
                 // empty entries are dropped.
                 if (lines.Length <= 1)
                 {
-                    throw new Exception("File " + n1 + " is empty or has no EOL characters");
+                    throw new Exception("File " + shortFileName + " is empty or has no EOL characters");
                 }
 
                 lines = lines.Where(x => !string.IsNullOrEmpty(x)).ToArray();
@@ -217,16 +217,16 @@ namespace HandHistoryProcessor
                     {
                         foreach (string theLine in lines)
                         {
-                            string v = theLine.TrimEnd(Environment.NewLine.ToCharArray());
-                            v = v.Trim();
+                            string line = theLine.TrimEnd(Environment.NewLine.ToCharArray());
+                            line = line.Trim();
 
                             // Lines starting with "###" are summary lines of the form this method
                             // appends, so they are neither parsed nor copied again.
-                            if (!String.IsNullOrEmpty(v) && !v.StartsWith("###"))
+                            if (!String.IsNullOrEmpty(line) && !line.StartsWith("###"))
                             {
-                                if (pass == 1 && !String.IsNullOrEmpty(v))
+                                if (pass == 1 && !String.IsNullOrEmpty(line))
                                 {
-                                    handHistory.SB.AppendLine(v);
+                                    handHistory.SB.AppendLine(line);
                                 }
 
                                 // Pass 0 always runs the rules; pass 1 runs them only when pass 0
@@ -234,7 +234,7 @@ namespace HandHistoryProcessor
                                 // parsed once.
                                 if (currentGame.ProcessableShowdown || pass == 0)
                                 {
-                                    ProcessGameInfo(currentGame, v, pass);
+                                    ProcessGameInfo(currentGame, line, pass);
 
                                     // The game key is site key plus game id, recomputed on every
                                     // line because either part may only be set by a later line.
@@ -243,21 +243,21 @@ namespace HandHistoryProcessor
                                     currentGame.HandHistory.GameKey = gamekey;
                                     currentGame.HandHistory.Game = currentGame;
 
-                                    ProcessBoard(currentGame, v, pass);
+                                    ProcessBoard(currentGame, line, pass);
 
                                     // Seat lines are read only while the game says players are
                                     // still being set up.
                                     if (currentGame.SetupPlayers)
                                     {
-                                        ProcessPlayerSeats(currentGame, v, pass);
+                                        ProcessPlayerSeats(currentGame, line, pass);
                                     }
 
-                                    ProcessPlayerActions(currentGame, v, pass);
-                                    ProcessDealtTo(currentGame, v, pass);
-                                    ProcessPlayerShows(currentGame, v, pass);
-                                    ProcessPlayerMucks(currentGame, v, pass);
-                                    ProcessPlayerCollects(currentGame, v, pass);
-                                    ProcessPot(currentGame, v, pass);
+                                    ProcessPlayerActions(currentGame, line, pass);
+                                    ProcessDealtTo(currentGame, line, pass);
+                                    ProcessPlayerShows(currentGame, line, pass);
+                                    ProcessPlayerMucks(currentGame, line, pass);
+                                    ProcessPlayerCollects(currentGame, line, pass);
+                                    ProcessPot(currentGame, line, pass);
                                 }
                             }
                         }

@@ -23,7 +23,7 @@ namespace HandHistoryProcessorConfig
         {
             GroupCollection groups = match.Groups;
 
-            var v = Utils.getGroupValue<int>(groups, config.seat);
+            var seat = Utils.getGroupValue<int>(groups, config.seat);
             string player_name = Utils.getGroupValue<string>(groups, config.playerName);
             var chipsAmt = Utils.getGroupValue<float>(groups, config.chip_count);
 
@@ -34,7 +34,7 @@ namespace HandHistoryProcessorConfig
                 // The player is keyed by name together with the site of the current game.
                 Player player = new Player(player_name, currentGame.SiteKey);
 
-                playerGame = new PlayerGame(currentGame, player, v, chipsAmt);
+                playerGame = new PlayerGame(currentGame, player, seat, chipsAmt);
 
                 currentGame.AddPlayerGame(playerGame);
             }

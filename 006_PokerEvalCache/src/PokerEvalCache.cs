@@ -58,14 +58,14 @@ namespace PokerEvalCache
         public void EvaluatePlayerOdds(Game currentGame)
         {
 
-            int cnt = 0;
+            int cardCount = 0;
             PokerEvalStandard.PokerEvalStandard poker_eval_standard = new PokerEvalStandard.PokerEvalStandard();
             // Sized for up to 15 players; the evaluator writes one entry per player in the order
             // the processable players appear.
-            PlayerOdds[] arr = new PlayerOdds[15];
+            PlayerOdds[] playerOdds = new PlayerOdds[15];
             for (int i = 0; i < 15; ++i)
             {
-                arr[i] = new PlayerOdds();
+                playerOdds[i] = new PlayerOdds();
             }
             StartingHands hands = new StartingHands();
 
@@ -80,7 +80,7 @@ namespace PokerEvalCache
 
             // Two hole cards per known hand; later this count grows with each community card so it
             // matches the number of cards in the string passed to the evaluator.
-            cnt = hands.Hands.Count * 2;
+            cardCount = hands.Hands.Count * 2;
 
             if (hands.Hands.Count == 2)
             {
@@ -95,10 +95,10 @@ namespace PokerEvalCache
                     {
                         System.Threading.Interlocked.Increment(ref CacheHits);
 
-                        arr[0].expected_win_percentage = (float)cacheObj.ex_wp_p1;
-                        arr[0].expected_equity = (float)cacheObj.ex_eq_p1;
-                        arr[1].expected_win_percentage = (float)cacheObj.ex_wp_p2;
-                        arr[1].expected_equity = (float)cacheObj.ex_eq_p2;
+                        playerOdds[0].expected_win_percentage = (float)cacheObj.ex_wp_p1;
+                        playerOdds[0].expected_equity = (float)cacheObj.ex_eq_p1;
+                        playerOdds[1].expected_win_percentage = (float)cacheObj.ex_wp_p2;
+                        playerOdds[1].expected_equity = (float)cacheObj.ex_eq_p2;
                         foundInCache = true;
                         break;
 
@@ -115,10 +115,10 @@ namespace PokerEvalCache
                         {
                             System.Threading.Interlocked.Increment(ref CacheHits);
 
-                            arr[0].expected_win_percentage = (float)cacheObj.ex_wp_p2;
-                            arr[0].expected_equity = (float)cacheObj.ex_eq_p2;
-                            arr[1].expected_win_percentage = (float)cacheObj.ex_wp_p1;
-                            arr[1].expected_equity = (float)cacheObj.ex_eq_p1;
+                            playerOdds[0].expected_win_percentage = (float)cacheObj.ex_wp_p2;
+                            playerOdds[0].expected_equity = (float)cacheObj.ex_eq_p2;
+                            playerOdds[1].expected_win_percentage = (float)cacheObj.ex_wp_p1;
+                            playerOdds[1].expected_equity = (float)cacheObj.ex_eq_p1;
 
                             foundInCache = true;
                             break;
@@ -132,7 +132,7 @@ namespace PokerEvalCache
                 {
                     System.Threading.Interlocked.Increment(ref CacheMisses);
                     string holeCards = hands.ToString();
-                    poker_eval_standard.CalculatePlayerOdds(holeCards, cnt, arr);
+                    poker_eval_standard.CalculatePlayerOdds(holeCards, cardCount, playerOdds);
                 }
 
             }
@@ -142,7 +142,7 @@ namespace PokerEvalCache
                 // and count as a miss.
                 System.Threading.Interlocked.Increment(ref CacheMisses);
                 string holeCards = hands.ToString();
-                poker_eval_standard.CalculatePlayerOdds(holeCards, cnt, arr);
+                poker_eval_standard.CalculatePlayerOdds(holeCards, cardCount, playerOdds);
             }
             else
             {
@@ -151,15 +151,15 @@ namespace PokerEvalCache
 
 
             //first update the pre-flop cards
-            int iCnt = 0;
+            int playerIndex = 0;
             foreach (PlayerGame pg in currentGame.PlayerGames)
             {
                 if (pg.processable)
                 {
-                    pg.PlayerRounds[0].ExWp = arr[iCnt].expected_win_percentage;
-                    pg.PlayerRounds[0].ExEq = arr[iCnt].expected_equity;
-                    pg.PlayerRounds[0].BoardsEvaluated = arr[iCnt].boards_evaluated;
-                    iCnt++;
+                    pg.PlayerRounds[(int)eGameRound.PREFLOP].ExWp = playerOdds[playerIndex].expected_win_percentage;
+                    pg.PlayerRounds[(int)eGameRound.PREFLOP].ExEq = playerOdds[playerIndex].expected_equity;
+                    pg.PlayerRounds[(int)eGameRound.PREFLOP].BoardsEvaluated = playerOdds[playerIndex].boards_evaluated;
+                    playerIndex++;
                 }
             }
 
@@ -167,57 +167,57 @@ namespace PokerEvalCache
             // + 1 + 3 = 8.
             string currentString = hands.ToString();
             currentString += " -- ";
-            cnt++;
+            cardCount++;
             foreach (string card in currentGame.CommunityCards)
             {
                 currentString += card + " ";
-                cnt++;
+                cardCount++;
 
                 // Fires once the third flop card is appended; each later card adds one, giving the
                 // turn and river checks below. Fewer community cards leave the later rounds unset.
-                if (cnt == (currentGame.NumberProcessablePlayers * 2) + 1 + 3)
+                if (cardCount == (currentGame.NumberProcessablePlayers * 2) + 1 + 3)
                 {
-                    poker_eval_standard.CalculatePlayerOdds(currentString, cnt, arr);
-                    int x = 0;
+                    poker_eval_standard.CalculatePlayerOdds(currentString, cardCount, playerOdds);
+                    playerIndex = 0;
                     foreach (PlayerGame pg in currentGame.PlayerGames)
                     {
                         if (pg.processable)
                         {
-                            pg.PlayerRounds[1].ExWp = arr[x].expected_win_percentage;
-                            pg.PlayerRounds[1].ExEq = arr[x].expected_equity;
-                            pg.PlayerRounds[1].BoardsEvaluated = arr[x].boards_evaluated;
-                            x++;
+                            pg.PlayerRounds[(int)eGameRound.FLOP].ExWp = playerOdds[playerIndex].expected_win_percentage;
+                            pg.PlayerRounds[(int)eGameRound.FLOP].ExEq = playerOdds[playerIndex].expected_equity;
+                            pg.PlayerRounds[(int)eGameRound.FLOP].BoardsEvaluated = playerOdds[playerIndex].boards_evaluated;
+                            playerIndex++;
                         }
                     }
                 }
-                if (cnt == (currentGame.NumberProcessablePlayers * 2) + 1 + 3 + 1)
+                if (cardCount == (currentGame.NumberProcessablePlayers * 2) + 1 + 3 + 1)
                 {
-                    poker_eval_standard.CalculatePlayerOdds(currentString, cnt, arr);
-                    int x = 0;
+                    poker_eval_standard.CalculatePlayerOdds(currentString, cardCount, playerOdds);
+                    playerIndex = 0;
                     foreach (PlayerGame pg in currentGame.PlayerGames)
                     {
                         if (pg.processable)
                         {
-                            pg.PlayerRounds[2].ExWp = arr[x].expected_win_percentage;
-                            pg.PlayerRounds[2].ExEq = arr[x].expected_equity;
-                            pg.PlayerRounds[2].BoardsEvaluated = arr[x].boards_evaluated;
-                            x++;
+                            pg.PlayerRounds[(int)eGameRound.TURN].ExWp = playerOdds[playerIndex].expected_win_percentage;
+                            pg.PlayerRounds[(int)eGameRound.TURN].ExEq = playerOdds[playerIndex].expected_equity;
+                            pg.PlayerRounds[(int)eGameRound.TURN].BoardsEvaluated = playerOdds[playerIndex].boards_evaluated;
+                            playerIndex++;
                         }
                     }
                 }
-                if (cnt == (currentGame.NumberProcessablePlayers * 2) + 1 + 3 + 1 + 1)
+                if (cardCount == (currentGame.NumberProcessablePlayers * 2) + 1 + 3 + 1 + 1)
                 {
-                    poker_eval_standard.CalculatePlayerOdds(currentString, cnt, arr);
+                    poker_eval_standard.CalculatePlayerOdds(currentString, cardCount, playerOdds);
 
-                    int x = 0;
+                    playerIndex = 0;
                     foreach (PlayerGame pg in currentGame.PlayerGames)
                     {
                         if (pg.processable)
                         {
-                            pg.PlayerRounds[3].ExWp = arr[x].expected_win_percentage;
-                            pg.PlayerRounds[3].ExEq = arr[x].expected_equity;
-                            pg.PlayerRounds[3].BoardsEvaluated = arr[x].boards_evaluated;
-                            x++;
+                            pg.PlayerRounds[(int)eGameRound.RIVER].ExWp = playerOdds[playerIndex].expected_win_percentage;
+                            pg.PlayerRounds[(int)eGameRound.RIVER].ExEq = playerOdds[playerIndex].expected_equity;
+                            pg.PlayerRounds[(int)eGameRound.RIVER].BoardsEvaluated = playerOdds[playerIndex].boards_evaluated;
+                            playerIndex++;
                         }
                     }
 

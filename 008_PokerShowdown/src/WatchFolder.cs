@@ -47,8 +47,7 @@ namespace PokerShowdown
 
             if (result == System.Windows.Forms.DialogResult.OK)
             {
-                var path = fbd.SelectedPath;
-                wf.Path = path;
+                wf.Path = fbd.SelectedPath;
             }
             return wf;
         }

@@ -33,13 +33,13 @@ namespace PokerShowdown
         /// </summary>
         public object Clone()
         {
-            ObservableCollection<WatchFolder> _folders = new ObservableCollection<WatchFolder>();
+            ObservableCollection<WatchFolder> folders = new ObservableCollection<WatchFolder>();
 
             foreach(WatchFolder wf in Folders)
             {
-                _folders.Add(wf.Clone() as WatchFolder);
+                folders.Add(wf.Clone() as WatchFolder);
             }
-            return _folders;
+            return folders;
         }
     }
 }

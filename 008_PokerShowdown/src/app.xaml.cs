@@ -47,8 +47,6 @@ namespace PokerShowdown
                 {
                     throw new Exception("_vm is null");
                 }
-                string a = System.Reflection.Assembly.GetExecutingAssembly().Location;
-                var m_startupPath = System.IO.Path.GetDirectoryName(a);
                 // Both calls act only on the first run of a ClickOnce install and log their own
                 // errors, so a failure there never stops startup.
                 CreateDesktopIcon();
@@ -61,8 +59,7 @@ namespace PokerShowdown
                 // its bindings start from saved values.
                 _vm.UploadOption = PokerShowdown.Settings1.Default.UploadOption;
                 _vm.UploadNotificationGiven = PokerShowdown.Settings1.Default.UploadNotificationGiven;
-                var gc = new PokerShowdownWindow();
-                gc.Show();
+                new PokerShowdownWindow().Show();
             }
             catch (Exception ex)
             {
@@ -135,12 +132,9 @@ namespace PokerShowdown
                     // without the company attribute.
                     if (!string.IsNullOrEmpty(company))
                     {
-                        var desktopPath = string.Empty;
+                        var desktopPath = string.Concat(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "\\", iconName, "PokerShowdown.appref-ms");
 
-                        desktopPath = string.Concat(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "\\", iconName, "PokerShowdown.appref-ms");
-
-                        var shortcutPath = string.Empty;
-                        shortcutPath = string.Concat(Environment.GetFolderPath(Environment.SpecialFolder.Programs), "\\", company, "\\", iconName, "PokerShowdown.appref-ms");
+                        var shortcutPath = string.Concat(Environment.GetFolderPath(Environment.SpecialFolder.Programs), "\\", company, "\\", iconName, "PokerShowdown.appref-ms");
                         System.IO.File.Copy(shortcutPath, desktopPath, true);
                     }
                 }

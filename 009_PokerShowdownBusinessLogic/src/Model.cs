@@ -239,8 +239,7 @@ namespace PokerShowdown_BusinessLogic
 
             var fileNames = Directory.EnumerateFiles(directory, "*.txt", SearchOption.TopDirectoryOnly).ToList();
 
-            string s = $"Found {fileNames.Count} files in {directory}\n";
-            _log.LogInformation(s);
+            _log.LogInformation($"Found {fileNames.Count} files in {directory}\n");
 
             // Files are sorted by write time but never used apart from their count, which caps the
             // loop; the files moved come in the order of fileNames.
@@ -553,8 +552,7 @@ namespace PokerShowdown_BusinessLogic
             }
 
 
-            string s = $"Found {fileNames.Count} files in {directory}\n";
-            _log.LogInformation(s);
+            _log.LogInformation($"Found {fileNames.Count} files in {directory}\n");
 
 
             var results_current_directory = await ProcessFilesAsync(fileNames, filters, options, csOptions);
@@ -735,7 +733,7 @@ namespace PokerShowdown_BusinessLogic
             lock(static_lock_object)
             {
                 // Level 1 and Level 2
-                ReconcileLevel1(results_current_directory, options);
+                ReconcileLevelsBuyInsAndSites(results_current_directory, options);
                 ReconcilePlayersAndGames(results_current_directory, options);
                 
                 

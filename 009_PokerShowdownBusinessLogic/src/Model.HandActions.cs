@@ -16,7 +16,7 @@ namespace PokerShowdown_BusinessLogic
     public partial class Model : PokerShowdown_BusinessLogic_Interface.IModel
     {
 
-        private void ReconcileLevel1(ProcessingResults results_current_directory, IProcessingOptions options)
+        private void ReconcileLevelsBuyInsAndSites(ProcessingResults results_current_directory, IProcessingOptions options)
         {
             using (var _repository = _serviceProvider.GetService<IContextFactory>().Create())
             {
@@ -26,16 +26,16 @@ namespace PokerShowdown_BusinessLogic
                 _repository.AutoDetectChangesEnabled = false;
                 options.StatusCallback?.Invoke("Updating levels, buyins, sites, handhistories in database");
                 Dictionary<string, Game> new_games_dict = new_games.GroupBy(x => x.Key).Select(y => y.Last()).ToDictionary(z => z.Key, z => z);
-                var dummySites = new_games.Select(x => x.Site).ToList().GroupBy(s => s.Key).Select(y=>y.Last()).ToList();
-                Dictionary<string, Site> new_sites_dict = dummySites.ToDictionary(z => z.Key, z=>z);
+                var newSites = new_games.Select(x => x.Site).ToList().GroupBy(s => s.Key).Select(y=>y.Last()).ToList();
+                Dictionary<string, Site> new_sites_dict = newSites.ToDictionary(z => z.Key, z=>z);
                 // Existing sites, buy-ins and levels are loaded once for the whole run. Hand
                 // histories are loaded per chunk, by the keys of that chunk only.
                 Dictionary<string, Site> existing_sites_dict = _repository.SitesNoTracking.ToDictionary(x => x.Key, x => x);
-                var dummyBuyins = new_games.Select(x => x.BuyIn).ToList().GroupBy(x => x.Key).Select(y => y.Last()).ToList();
-                Dictionary<string, BuyIn> new_buyins_dict = dummyBuyins.ToDictionary(z => z.Key, z=>z);
+                var newBuyins = new_games.Select(x => x.BuyIn).ToList().GroupBy(x => x.Key).Select(y => y.Last()).ToList();
+                Dictionary<string, BuyIn> new_buyins_dict = newBuyins.ToDictionary(z => z.Key, z=>z);
                 Dictionary<string, BuyIn> existing_buyins_dict = _repository.BuyIns.ToDictionary(x => x.Key, x => x);
-                var dummyLevels = new_games.Select(x => x.Level).ToList().GroupBy(x => x.Key).Select(y => y.Last()).ToList();
-                Dictionary<string, Level> new_levels_dict = dummyLevels.ToDictionary(z => z.Key, z => z);
+                var newLevels = new_games.Select(x => x.Level).ToList().GroupBy(x => x.Key).Select(y => y.Last()).ToList();
+                Dictionary<string, Level> new_levels_dict = newLevels.ToDictionary(z => z.Key, z => z);
                 Dictionary<string, Level> existing_levels_dict = _repository.LevelsNoTracking.ToDictionary(x => x.Key, x => x);
                 Dictionary<string, HandHistory> new_handhistories_dict = new_games_dict.Select(g=>g.Value.HandHistory).ToList().GroupBy(x => x.Key).Select(y => y.Last()).ToDictionary(z => z.Key, z=>z);
                 const int CHUNK_SIZE = 10;
@@ -441,33 +441,33 @@ namespace PokerShowdown_BusinessLogic
 
         public int CountNumberAtShowdown(Game current_game)
         {
-            int num = 0;
+            int count = 0;
             foreach (PlayerGame pg in current_game.PlayerGames)
             {
                 // Count the number of players who had cards shown their way
-                if (pg.IsShowdown) { num++; }
+                if (pg.IsShowdown) { count++; }
             }
-            return num;
+            return count;
         }
 
         public int CountNumberMucked(Game current_game)
         {
-            int num = 0;
+            int count = 0;
             foreach (PlayerGame pg in current_game.PlayerGames)
             {
-                if (pg.mucked_cards) { num++; }
+                if (pg.mucked_cards) { count++; }
             }
-            return num;
+            return count;
         }
 
         public int CountNumberWinners(Game current_game)
         {
-            int num = 0;
+            int count = 0;
             foreach (PlayerGame pg in current_game.PlayerGames)
             {
-                if (pg.Won != 0) { num++; }
+                if (pg.Won != 0) { count++; }
             }
-            return num;
+            return count;
         }
 
         public bool DetermineIfProcessableShowdown(Game current_game)

@@ -81,9 +81,9 @@ namespace PokerShowdown_BusinessLogic
             var sortedPlayers = current_game.PlayerGames.Where(x => x.processable == true).OrderByDescending(y => y.ExEq);
             foreach (var p in sortedPlayers)
             {
-                p.ExWp = p.PlayerRounds[0].ExWp;
-                p.ExEq = p.PlayerRounds[0].ExEq;
-                p.Var = ((p.PlayerRounds[0].ExEq / 100) * (1 - (p.PlayerRounds[0].ExEq / 100)));
+                p.ExWp = p.PlayerRounds[PREFLOP].ExWp;
+                p.ExEq = p.PlayerRounds[PREFLOP].ExEq;
+                p.Var = ((p.PlayerRounds[PREFLOP].ExEq / 100) * (1 - (p.PlayerRounds[PREFLOP].ExEq / 100)));
                 // EXNBW for this round is reset before pots are redistributed below.
                 p.PlayerRounds[(int)current_game.CurrentRound].EXNBW = 0;
             }

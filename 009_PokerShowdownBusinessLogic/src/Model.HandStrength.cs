@@ -28,14 +28,14 @@ namespace PokerShowdown_BusinessLogic
         public List<string> GetGameTypes()
         {
             /* make and return a list of supported game types */
-            List<string> temp = new List<string>();
+            List<string> gameTypes = new List<string>();
             using (IShowdownRepository ctx = _serviceProvider.GetService<IContextFactory>().Create())
             {
                 // The list is built from the eGameType enum and does not read the context. The
                 // names come out in the enum's value order.
-                temp = Enum.GetValues(typeof(eGameType)).Cast<eGameType>().Select(x => x.ToString()).ToList();
+                gameTypes = Enum.GetValues(typeof(eGameType)).Cast<eGameType>().Select(x => x.ToString()).ToList();
             }
-            return temp;
+            return gameTypes;
         }
         public List<string> GetPokerRooms(DataLayerInterface.IShowdownRepository repo)
         {

@@ -77,17 +77,17 @@ namespace PokerShowdownUpdater
             {
                 List<Process> processes = Process.GetProcesses().Where(x=> x.ProcessName.Equals(ProcessName, StringComparison.OrdinalIgnoreCase)).ToList();
                 if(processes != null && processes.Count > 0)
-                    foreach (var pr in processes)
+                    foreach (var process in processes)
                     {
                         // The update starts only once the program has ended and released its files.
-                        pr.Kill();
-                        pr.WaitForExit();
+                        process.Kill();
+                        process.WaitForExit();
                     }
 
-                Updater u = new Updater();
+                Updater updater = new Updater();
                 // Result blocks this thread until the update finishes. A faulted task throws
                 // AggregateException, whose inner message is logged below.
-                if (u.PerformUpdate(UpdateProgressBar, UpdateTextBoxStatus).Result)
+                if (updater.PerformUpdate(UpdateProgressBar, UpdateTextBoxStatus).Result)
                 {
                     Process.Start("PokerShowdown.exe");
                     Shutdown();
@@ -99,9 +99,9 @@ namespace PokerShowdownUpdater
             {
                 // Failure is only logged: the game is not restarted and the window stays open. A
                 // missing inner exception adds nothing after its label.
-                string str = "Exception: " + e.Message + ", InnerException: " +
+                string message = "Exception: " + e.Message + ", InnerException: " +
                              (e.InnerException == null ? null : e.InnerException.Message);
-                Log.Error(str);
+                Log.Error(message);
             }
         }
 

@@ -27,24 +27,24 @@ namespace StatsCalculator {
             // recomputed on every call, replacing whatever the caller set earlier.
             cs.SD = (float?)Math.Sqrt(cs.VAR.Value);
             float? NSD_ratio = 0;
-            float eval = (cs.NW - cs.EXNW).Value;
+            float deviation = (cs.NW - cs.EXNW).Value;
 
             // When SD is zero, NSD stays 0. That avoids a division by zero and makes PC read the
             // first table entry twice.
-            if (cs.SD != 0) NSD_ratio = eval / cs.SD;
+            if (cs.SD != 0) NSD_ratio = deviation / cs.SD;
             cs.NSD = NSD_ratio;
-            var num_ix_1 = Math.Ceiling(Math.Abs(cs.NSD.Value * 10));
-            var num_ix_2 = Math.Floor(Math.Abs(cs.NSD.Value * 10));
+            var upperIndex = Math.Ceiling(Math.Abs(cs.NSD.Value * 10));
+            var lowerIndex = Math.Floor(Math.Abs(cs.NSD.Value * 10));
             // The table has 35 entries, so any index at or past 34 is pinned to 34 on both sides.
             // Large deviations then all read the last entry instead of indexing past the end.
-            if (num_ix_1 >= CONFIDENCE_TABLE_LOOKUP_SIZE - 1 || num_ix_2 >= CONFIDENCE_TABLE_LOOKUP_SIZE - 1) {
-                num_ix_1 = CONFIDENCE_TABLE_LOOKUP_SIZE - 1;
-                num_ix_2 = CONFIDENCE_TABLE_LOOKUP_SIZE - 1;
+            if (upperIndex >= CONFIDENCE_TABLE_LOOKUP_SIZE - 1 || lowerIndex >= CONFIDENCE_TABLE_LOOKUP_SIZE - 1) {
+                upperIndex = CONFIDENCE_TABLE_LOOKUP_SIZE - 1;
+                lowerIndex = CONFIDENCE_TABLE_LOOKUP_SIZE - 1;
             }
             // The two indices bracket |NSD| * 10 and PC adds the two neighbouring table entries,
             // since 2 * ((a + b) / 2) equals a + b, then scales by 100. For NSD = 1.23 the indices
             // are 12 and 13, so PC = (0.1151 + 0.0968) * 100 = 21.19.
-            cs.PC = (2 * ((m_confidenceLookup[(int)num_ix_2] + m_confidenceLookup[(int)num_ix_1])/2)) * 100;
+            cs.PC = (2 * ((m_confidenceLookup[(int)lowerIndex] + m_confidenceLookup[(int)upperIndex])/2)) * 100;
             //LF1
             if (cs.NW != 0 && cs.EXNW != 0) {
                 lf1 = cs.NW.Value / cs.EXNW;
@@ -66,7 +66,7 @@ namespace StatsCalculator {
             cs.LF2 = lf2;
 
             //LF3
-            if (cs.ANBW != 0 && cs.AEXNBW != 0) lf3 = (float?)(cs.ANBW / cs.AEXNBW);
+            if (cs.ANBW != 0 && cs.AEXNBW != 0) lf3 = cs.ANBW / cs.AEXNBW;
             lf += lf3 * LF3_WEIGHT;
             total_weight += LF3_WEIGHT;
             cs.LF3 = lf3;
@@ -233,7 +233,7 @@ namespace StatsCalculator {
                         NS = x.NS,
                         NW = x.NW,
                         NBB = x.NBB,
-                        NSO = (float)x.NSO,
+                        NSO = x.NSO,
                         NAS = x.NAS,
                         EXNW = x.EXNW,
                         AEXWP = x.AEXWP,
@@ -266,7 +266,7 @@ namespace StatsCalculator {
                     ).ToList()
                     .Select(
                     x => new CumulativeStats(x.PlayerKey, CumulativeStatsType.Per_Day, x.Day) {
-                        NG = (int)x.NG,
+                        NG = x.NG,
                         ASHS = x.SHS,
                     }).ToList();
 
@@ -312,7 +312,7 @@ namespace StatsCalculator {
                         NS = x.NS,
                         NW = x.NW,
                         NBB = x.NBB,
-                        NSO = (float)x.NSO,
+                        NSO = x.NSO,
                         NAS = x.NAS,
                         EXNW = x.EXNW,
                         AEXWP = x.AEXWP,
@@ -389,7 +389,7 @@ namespace StatsCalculator {
                         NS = x.NS,
                         NW = x.NW,
                         NBB = x.NBB,
-                        NSO = (float)x.NSO,
+                        NSO = x.NSO,
                         NAS = x.NAS,
                         EXNW = x.EXNW,
                         AEXWP = x.AEXWP,
@@ -478,13 +478,13 @@ namespace StatsCalculator {
 
                 cs.SD = (float?)Math.Sqrt(cs.VAR.Value);
                 cs.NSD = cs.SD == 0 ? 0 : (cs.NW - cs.EXNW)/ cs.SD;
-                var num_ix_1 = Math.Ceiling(Math.Abs(cs.NSD.Value * 10));
-                var num_ix_2 = Math.Floor(Math.Abs(cs.NSD.Value * 10));
-                if (num_ix_1 >= CONFIDENCE_TABLE_LOOKUP_SIZE - 1 || num_ix_2 >= CONFIDENCE_TABLE_LOOKUP_SIZE - 1) {
-                    num_ix_1 = CONFIDENCE_TABLE_LOOKUP_SIZE - 1;
-                    num_ix_2 = CONFIDENCE_TABLE_LOOKUP_SIZE - 1;
+                var upperIndex = Math.Ceiling(Math.Abs(cs.NSD.Value * 10));
+                var lowerIndex = Math.Floor(Math.Abs(cs.NSD.Value * 10));
+                if (upperIndex >= CONFIDENCE_TABLE_LOOKUP_SIZE - 1 || lowerIndex >= CONFIDENCE_TABLE_LOOKUP_SIZE - 1) {
+                    upperIndex = CONFIDENCE_TABLE_LOOKUP_SIZE - 1;
+                    lowerIndex = CONFIDENCE_TABLE_LOOKUP_SIZE - 1;
                 }
-                cs.PC = 2 * (m_confidenceLookup[(int)num_ix_2] + m_confidenceLookup[(int)num_ix_1]) / 2 * 100;
+                cs.PC = 2 * (m_confidenceLookup[(int)lowerIndex] + m_confidenceLookup[(int)upperIndex]) / 2 * 100;
                 if (cs.NG != 0) cs.ASHS = cs.ASHS / cs.NG;
                 if (cs.NS != 0) {
                     cs.NAS = cs.NAS / cs.NS;

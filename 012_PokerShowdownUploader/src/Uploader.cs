@@ -157,9 +157,9 @@ namespace PokerShowdown_Uploader
 
             string txt;
 
-            int self_thread_count = 0;
+            int threadCount = 0;
             // Sized to the file count and filled only in parallel mode, one thread per file.
-            var uploadTasks2 = new Thread[fileList.Count];
+            var uploadThreads = new Thread[fileList.Count];
 
             foreach (var file in fileList)
             {
@@ -178,7 +178,7 @@ namespace PokerShowdown_Uploader
                             results.exceptions.AddRange(fileResults.exceptions);
                     });
                     t.IsBackground = true;
-                    uploadTasks2[self_thread_count++] = t;
+                    uploadThreads[threadCount++] = t;
                     t.Start();
                 }
                 else
@@ -196,7 +196,7 @@ namespace PokerShowdown_Uploader
             {
                 // Waits for every upload thread, so the results are complete before they are
                 // returned.
-                foreach(var t in uploadTasks2)
+                foreach(var t in uploadThreads)
                 {
                     t.Join();
                 }
@@ -216,10 +216,10 @@ namespace PokerShowdown_Uploader
         /// </summary>
         public UploadResults UploadFile(BlobContainerClient containerClient, UploadResults results_current_directory, string file, UploadOptions uploadOptions)
         {
-            UploadResults ret = new UploadResults();
+            UploadResults fileResults = new UploadResults();
 
             // The stream is opened inside the try, so a file that cannot be opened is recorded in
-            // ret too.
+            // fileResults too.
             try
             {
               using (FileStream uploadFileStream = File.OpenRead(file))
@@ -242,7 +242,7 @@ namespace PokerShowdown_Uploader
                     lock (lockObject)
                     {
                         results_current_directory.number_files_uploaded++;
-                        ret.number_files_uploaded++;
+                        fileResults.number_files_uploaded++;
                         if (uploadOptions!=null && uploadOptions.ProgressCallback != null)
                         {
                             // Integer percentage. Example: 3 of 12 files gives 3*100/12 = 25.
@@ -254,7 +254,7 @@ namespace PokerShowdown_Uploader
                             uploadOptions.ProgressCallback(percent_done);
                         }
                     }
-                    return ret;
+                    return fileResults;
                 }
             }
             catch (Exception ex)
@@ -262,10 +262,10 @@ namespace PokerShowdown_Uploader
                 string msg = string.Format("Exception caught in Uploader::UploadFile\nFile {0}\nException: {1}\nStack trace {2}\n\n", file, ex.Message, ex.StackTrace);
                 _logger.LogError(msg);
                 // The line argument is always 0 here.
-                ret.exceptions.Add(new FileProcessingException(msg, file, 0));
+                fileResults.exceptions.Add(new FileProcessingException(msg, file, 0));
             }
 
-            return ret;
+            return fileResults;
         }
     }
     public class UploadOptions
@@ -338,9 +338,9 @@ namespace PokerShowdown_Uploader
             total_number_files = 0;
             number_processable_games = 0;
             number_showdown_inserts = 0;
-            number_showdown_updates = 0; ;
-            number_hand_history_inserts = 0; ;
-            number_hand_history_updates = 0; ;
+            number_showdown_updates = 0;
+            number_hand_history_inserts = 0;
+            number_hand_history_updates = 0;
             duplicate_games = 0;
             number_games_processed = 0;
             total_number_games = 0;

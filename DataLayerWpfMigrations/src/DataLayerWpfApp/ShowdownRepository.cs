@@ -926,8 +926,7 @@ namespace DataLayerWpfApp
                     comm.CommandText = sql;
 
                     comm.Transaction = transaction;
-                    var ra = comm.ExecuteNonQuery();
-                    results.number_updates = ra;
+                    results.number_updates = comm.ExecuteNonQuery();
                     transaction.Commit();
                 }
                 catch (Exception e)
@@ -964,17 +963,13 @@ namespace DataLayerWpfApp
 
                 try
                 {
-                    var sb = new StringBuilder();
-
                     var comm = conn.CreateCommand();
                     comm.CommandText = sql;
 
                     comm.Transaction = transaction;
                     // The cast to int requires the scalar to be a non-null Int32. A null, DBNull
                     // or other numeric type throws and rolls back the transaction.
-                    var o = comm.ExecuteScalar();
-
-                    results.number_updates = (int)o;
+                    results.number_updates = (int)comm.ExecuteScalar();
                     transaction.Commit();
                 }
                 catch (Exception e)

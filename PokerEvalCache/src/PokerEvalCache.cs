@@ -41,9 +41,7 @@ namespace PokerEvalCache
 
         public CacheInfo GetCacheInfo()
         {
-            CacheInfo info = new CacheInfo(CacheHits, CacheMisses);
-
-            return info;
+            return new CacheInfo(CacheHits, CacheMisses);
         }
 
         /// <summary>

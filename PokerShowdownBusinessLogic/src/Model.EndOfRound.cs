@@ -128,7 +128,7 @@ namespace PokerShowdown_BusinessLogic
                 // contributions and potential pot to be limited to the previous round of betting
                 // This is an heuristic to deal with missing info in the HH (e.g. hero calls all-in but leaves the HH (or dealer ends hand) before 
                 // action can be recorded ...
-                if ((int)current_game.CurrentRound >= (int)eGameRound.FLOP)
+                if (current_game.CurrentRound >= eGameRound.FLOP)
                 {
                     if(pg.PlayerRounds[(int)current_game.CurrentRound].AmtVPIP == 0)
                     {
@@ -138,7 +138,7 @@ namespace PokerShowdown_BusinessLogic
                 
                 if(pg.PlayerRounds[(int)current_game.CurrentRound].AmtVPIP > 0)
                 {                     
-                    float amtVpip = (float)pg.PlayerRounds[(int)current_game.CurrentRound].AmtVPIP;
+                    float amtVpip = pg.PlayerRounds[(int)current_game.CurrentRound].AmtVPIP;
                     pg.PlayerRounds[(int)current_game.CurrentRound].PotOdds = pg_pot / amtVpip;
                     // EV per unit staked is PotOdds * equity - 1. For example, a 30 pot for 10 in
                     // gives PotOdds 3, and at 40% equity EV = 3 * 0.4 - 1 = 0.2, which counts as a
@@ -184,7 +184,7 @@ namespace PokerShowdown_BusinessLogic
             {                
                 // Bad-beat and suckout pairing is only considered before the river (round index
                 // below 3) for non-folded players who put money in with a bad bet.
-                if (pg.PlayerRounds[(int)current_game.CurrentRound].AmtVPIP > 0 && pg.PlayerRounds[(int)current_game.CurrentRound].BadBet == 1 && (int)current_game.CurrentRound < 3)
+                if (pg.PlayerRounds[(int)current_game.CurrentRound].AmtVPIP > 0 && pg.PlayerRounds[(int)current_game.CurrentRound].BadBet == 1 && current_game.CurrentRound < eGameRound.RIVER)
                 {
                     foreach (var other_pg in current_game.PlayerGames.Where(x => x.folded != 1))
                     {
@@ -208,8 +208,8 @@ namespace PokerShowdown_BusinessLogic
 
                                 if(playersWithGreatestEquity.Contains(other_pg))
                                 {
-                                    pg.SoO = (float)1.0;
-                                    other_pg.BbO = (float)1.0;
+                                    pg.SoO = 1.0f;
+                                    other_pg.BbO = 1.0f;
                                 }
 
                                 // This is other_pg's share of the pot. When rake is recorded it is
@@ -262,8 +262,8 @@ namespace PokerShowdown_BusinessLogic
                     {
                         // Bb and BbO are split evenly so the fractions over all bad-beat players
                         // sum to 1.
-                        bad_beat_player.Bb = (float)1.0 / current_game.BadBeatPlayers.Count;
-                        bad_beat_player.BbO = (float)1.0 / current_game.BadBeatPlayers.Count;
+                        bad_beat_player.Bb = 1.0f / current_game.BadBeatPlayers.Count;
+                        bad_beat_player.BbO = 1.0f / current_game.BadBeatPlayers.Count;
                         if (string.IsNullOrEmpty(current_game.BadBeatPlayer))
                         {
                             current_game.BadBeatPlayer = bad_beat_player.Player.PlayerName;
@@ -293,8 +293,8 @@ namespace PokerShowdown_BusinessLogic
                     {
                         foreach (var suckout_player in current_game.SuckoutPlayers)
                         {
-                            suckout_player.So = (float)1.0 / current_game.SuckoutPlayers.Count;
-                            suckout_player.SoO = (float)1.0 / current_game.SuckoutPlayers.Count;
+                            suckout_player.So = 1.0f / current_game.SuckoutPlayers.Count;
+                            suckout_player.SoO = 1.0f / current_game.SuckoutPlayers.Count;
                             if (string.IsNullOrEmpty(current_game.SuckoutPlayer))
                             {
                                 current_game.SuckoutPlayer = suckout_player.Player.PlayerName;
@@ -310,7 +310,7 @@ namespace PokerShowdown_BusinessLogic
                             suckout_player.opponent_expected_equity = 100 - suckout_player.expected_equity;
                             // The suckout weight mirrors BbOw: the offset minus equity, also
                             // floored at 1.
-                            suckout_player.SoOw = (float)ODDS_WEIGHT_OFFSET - suckout_player.expected_equity;
+                            suckout_player.SoOw = ODDS_WEIGHT_OFFSET - suckout_player.expected_equity;
                             if (suckout_player.SoOw < 1)
                             {
                                 suckout_player.SoOw = 1;
@@ -374,7 +374,7 @@ namespace PokerShowdown_BusinessLogic
                     }
                 }
             }
-            else if((int)current_game.CurrentRound >= (int)eGameRound.RIVER)
+            else if(current_game.CurrentRound >= eGameRound.RIVER)
             {
                 // On the river with no bad beat or suckout, expected and actual winnings are
                 // cleared for processable players.

@@ -254,7 +254,7 @@ namespace PokerShowdown_BusinessLogic
                             errmsg = string.Format("Not a hand history of a supported site: {0}\n", fileStream.Name);
                         } else
                         {
-                            errmsg = string.Format("Not a hand history of a supported site" + "\n");
+                            errmsg = "Not a hand history of a supported site\n";
                         } 
                         _log.LogInformation(errmsg);
                     }

@@ -12,16 +12,16 @@ namespace CommonLibStandard
         public static string GetMessage(Exception ex, bool includeStackTrace = true)
         {
             var sb = new StringBuilder();
-            int it = 0;
+            int level = 0;
             var current = ex;
 
             while (current != null)
             {
                 // Each level is written as "(index):message)", starting at 0 for the outer
                 // exception.
-                sb.Append($"({it}):{current.Message})");
+                sb.Append($"({level}):{current.Message})");
                 current = current.InnerException;
-                it += 1;
+                level += 1;
             }
 
             return sb.ToString();

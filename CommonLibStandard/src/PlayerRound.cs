@@ -63,23 +63,23 @@ namespace CommonLibStandard
 
         public void CopyFrom(IDbObject other)
         {
-            // Anything that is not a PlayerRound, or null, leaves other2 null, and the next
+            // Anything that is not a PlayerRound, or null, leaves otherRound null, and the next
             // assignment throws NullReferenceException. Key is not copied.
-            var other2 = other as PlayerRound;
+            var otherRound = other as PlayerRound;
             PlayerGame = null;
-            PlayerGameKey = other2.PlayerGameKey;
-            GoodBet = other2.GoodBet;
-            BadBet = other2.BadBet;
-            Round = other2.Round;
-            AmtVPIP = other2.AmtVPIP;
-            AvailablePot = other2.AvailablePot;
-            ExWp = other2.ExWp;
-            ExEq = other2.ExEq;
-            PotOdds = other2.PotOdds;
-            ExpectedValue = other2.ExpectedValue;
-            Favorite = other2.Favorite;
-            HandRank = other2.HandRank;
-            EXNBW = other2.EXNBW;
+            PlayerGameKey = otherRound.PlayerGameKey;
+            GoodBet = otherRound.GoodBet;
+            BadBet = otherRound.BadBet;
+            Round = otherRound.Round;
+            AmtVPIP = otherRound.AmtVPIP;
+            AvailablePot = otherRound.AvailablePot;
+            ExWp = otherRound.ExWp;
+            ExEq = otherRound.ExEq;
+            PotOdds = otherRound.PotOdds;
+            ExpectedValue = otherRound.ExpectedValue;
+            Favorite = otherRound.Favorite;
+            HandRank = otherRound.HandRank;
+            EXNBW = otherRound.EXNBW;
         }
 
         #region IEquatable<PlayerRound> Members

@@ -223,15 +223,15 @@ namespace HandHistoryProcessorConfig
                     case "received a card.":
                     case "received card:":
                     case "receives card:":
-                        var card_1 = Utils.getGroupValue<string>(groups, config.card1);
+                        var receivedCard = Utils.getGroupValue<string>(groups, config.card1);
                         // Single here throws if the player is missing, but the lookup above has
                         // already returned for a missing player.
                         playerGame = currentGame.PlayerGames.Where(x => x.Player.PlayerName.Equals(player_name)).Single();
                         if (!string.IsNullOrEmpty(card1))
                         {
-                            if (!playerGame.holeCards.Contains(card_1))
+                            if (!playerGame.holeCards.Contains(receivedCard))
                             {
-                                playerGame.holeCards.Add(card_1);
+                                playerGame.holeCards.Add(receivedCard);
                             }
                         }
                         break;

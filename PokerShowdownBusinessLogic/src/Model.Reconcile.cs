@@ -185,7 +185,7 @@ namespace PokerShowdown_BusinessLogic
                     .Select(y => y.Last())
                     .ToDictionary(z => z.Key, z => z);
 
-                var allDBPlayers = playerGamesToProcess
+                var distinctNewPlayers = playerGamesToProcess
                     .Select(x => x.Player)
                     .ToList()
                     .GroupBy(x => x.Key)
@@ -249,14 +249,14 @@ namespace PokerShowdown_BusinessLogic
 
                     //Get the required database objects
                     List<string> playerKeys = playersChunk.Select(pg => pg.Key).ToList();
-                    var allDBPlayers2 = db.PlayersNoTracking.Where(p => playerKeys.Contains(p.Key)).ToDictionary(z => z.Key, z => z);
+                    var existingPlayers = db.PlayersNoTracking.Where(p => playerKeys.Contains(p.Key)).ToDictionary(z => z.Key, z => z);
 
                     foreach (Player p in playersChunk)
                     {
                         // Site is cleared so that attaching a player does not also attach or
                         // insert its site.
                         p.Site = null;
-                        ReconcileEntity(db, allDBPlayers2, p, delegate { }, true);
+                        ReconcileEntity(db, existingPlayers, p, delegate { }, true);
                     }
 
                     //Progress
